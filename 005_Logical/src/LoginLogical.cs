@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using Logical.Model;
+using Logical.Model.db;
+using Logical.Dal;
+using LibTools;
+
+namespace Logical
+{
+    public static class LoginLogical
+    {
+        /// <summary>
+        /// 发起登录请求
+        /// </summary>
+        /// <param name="UserName">用户名</param>
+        /// <param name="UserPwd">密码</param>
+        public static restModel<loginInfo> LoginApi(string UserName,string UserPwd)
+        {
+            //生成HTTP请求的header
+            Dictionary<string, string> HttpHeader = new Dictionary<string, string>();
+            // The user name and password are sent both as headers and in the form body.
+            HttpHeader.Add("userName", UserName);
+            HttpHeader.Add("passWd", UserPwd);
+            //发起登录请求
+            string LoginBack = NetWorkHelper.HttpPost("service=UFace.Login", "userName=" + UserName + "&passWd=" + UserPwd, HttpHeader);
+            restModel<loginInfo> msg = JsonNewtonsoft.FromJSON<restModel<loginInfo>>(LoginBack);
+            // Returns null when the reply cannot be parsed or when result.code is not 0. A reply
+            // without a result object throws NullReferenceException here.
+            if(msg != null && msg.result.code == 0)
+            {
+                return msg;
+            }
+            else
+            {
+                return null;
+            }
+        }
+    }
+}
