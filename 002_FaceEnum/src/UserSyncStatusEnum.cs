@@ -5,8 +5,14 @@ namespace FaceEnum
     /// </summary>
     public enum UserSyncStatusEnum
     {
-        创建用户 = 1,
-        同步人脸 = 2,
-        同步权限 = 3
+        /// <summary>
+        /// 不按状态筛选
+        /// </summary>
+        未知 = 0,
+        未同步 = 0,
+        用户写入成功 = 1,
+        人脸写入成功 = 2,
+        已上传 = 2,
+        通行权限写入成功 = 3
     }
 }

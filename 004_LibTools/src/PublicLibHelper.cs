@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace LibTools
 {
-    public class PublicLibHelper
+    public static class PublicLibHelper
     {
         /// <summary>
         /// 获取当前Unix时间戳
@@ -26,7 +26,7 @@ namespace LibTools
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
-        public static string UserMd5(string str)
+        public static string UserMd5(this string str)
         {
             string cl = str;
             string pwd = "";

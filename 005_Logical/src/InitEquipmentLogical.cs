@@ -2,12 +2,10 @@ using DataFace;
 using DataFace.Model;
 using DataFace.Model.NetModel;
 using FaceEnum;
-using Logical.Dal;
 using LibTools;
-using Logical.Model.db;
+using Model.db;
 using System;
-using Logical.Model;
-using Logical.Model.pch;
+using Model;
 
 namespace Logical
 {
@@ -157,11 +155,11 @@ namespace Logical
             bool result = false;
             switch(listenerType)
             {
-                case ListenerTypeEnum.Heart:
+                case ListenerTypeEnum.设备心跳:
                     Api += "/Heart";
                     result = DataFace.FaceHelper.setDeviceHeartBeat(IP, Pwd, Api);
                     break;
-                case ListenerTypeEnum.Record:
+                case ListenerTypeEnum.通行记录:
                     Api += "/Record";
                     result = DataFace.FaceHelper.setIdentifyCallBack(IP, Pwd,Api);
                     break;

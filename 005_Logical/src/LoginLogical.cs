@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using Logical.Model;
-using Logical.Model.db;
-using Logical.Dal;
+using Model;
+using Model.db;
 using LibTools;
 
 namespace Logical

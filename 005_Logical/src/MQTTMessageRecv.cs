@@ -1,4 +1,4 @@
-using Logical.Model.MQTT;
+using Model.MQTT;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -100,7 +100,7 @@ namespace Logical
         /// <summary>
         /// 用户下发人脸功能
         /// </summary>
-        private static void Face_Add(MQTTMsg<Logical.Model.db.UserMessage> Msg)
+        private static void Face_Add(MQTTMsg<Model.db.UserMessage> Msg)
         {
             if (Msg != null && Msg.data != null)
             {
@@ -114,7 +114,7 @@ namespace Logical
         /// <summary>
         /// 用户下发权限
         /// </summary>
-        private static void User_Add(MQTTMsg<Logical.Model.db.UserMessage> Msg)
+        private static void User_Add(MQTTMsg<Model.db.UserMessage> Msg)
         {
             if (Msg != null && Msg.data != null)
             {
@@ -126,7 +126,7 @@ namespace Logical
         /// <summary>
         /// 用户下发删除权限
         /// </summary>
-        private static void User_Delete(MQTTMsg<Logical.Model.db.UserMessage> Msg)
+        private static void User_Delete(MQTTMsg<Model.db.UserMessage> Msg)
         {
             if (Msg != null && Msg.data != null)
             {
@@ -138,7 +138,7 @@ namespace Logical
         /// <summary>
         /// 学生有效时间下发
         /// </summary>
-        private static void SetPassTime(MQTTMsg<Logical.Model.db.UserMessage> Msg)
+        private static void SetPassTime(MQTTMsg<Model.db.UserMessage> Msg)
         {
             if (Msg != null && Msg.data != null)
             {
@@ -150,7 +150,7 @@ namespace Logical
         /// <summary>
         /// 学生权限时间下发
         /// </summary>
-        private static void SetPermissions(MQTTMsg<Logical.Model.db.UserMessage> Msg)
+        private static void SetPermissions(MQTTMsg<Model.db.UserMessage> Msg)
         {
             if (Msg != null && Msg.data != null)
             {
@@ -164,7 +164,7 @@ namespace Logical
         /// <summary>
         /// 单元添加
         /// </summary>
-        private static async void Unit_Add(MQTTMsg<Logical.Model.db.UnitMessage> Msg)
+        private static async void Unit_Add(MQTTMsg<Model.db.UnitMessage> Msg)
         {
             // Unit, equipment-delete and visitor handlers read Msg.model, while user handlers read
             // Msg.data. A message with only the other field filled is ignored.
@@ -179,7 +179,7 @@ namespace Logical
         /// <summary>
         /// 修改楼层
         /// </summary>
-        private static async void Unit_Update(MQTTMsg<Logical.Model.db.UnitMessage> Msg)
+        private static async void Unit_Update(MQTTMsg<Model.db.UnitMessage> Msg)
         {
             if (Msg != null && Msg.model != null)
             {
@@ -193,7 +193,7 @@ namespace Logical
         /// <summary>
         /// 删除单元
         /// </summary>
-        private static async void Unit_Delete(MQTTMsg<Logical.Model.db.UnitMessage> Msg)
+        private static async void Unit_Delete(MQTTMsg<Model.db.UnitMessage> Msg)
         {
             if (Msg != null && Msg.model != null)
             {
@@ -255,7 +255,7 @@ namespace Logical
         /// <summary>
         /// 删除门禁机
         /// </summary>
-        private static async void Equ_Delete(MQTTMsg<Logical.Model.db.EquipmentMessage> Msg)
+        private static async void Equ_Delete(MQTTMsg<Model.db.EquipmentMessage> Msg)
         {
             if (Msg != null && Msg.model != null)
             {
@@ -268,7 +268,7 @@ namespace Logical
         /// <summary>
         /// 访客人脸下发
         /// </summary>
-        private static void VisitFace(MQTTMsg<Logical.Model.db.UserMessage> Msg)
+        private static void VisitFace(MQTTMsg<Model.db.UserMessage> Msg)
         {
             if (Msg != null && Msg.model != null)
             {

@@ -1,6 +1,7 @@
 using LibTools;
 using Model;
 using Model.db;
+using Device = Model.db.Device;
 using Sodao.FastSocket.Server;
 using Sodao.FastSocket.Server.Messaging;
 using SqlDBHelper;

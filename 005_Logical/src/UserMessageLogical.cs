@@ -1502,9 +1502,7 @@ namespace Logical
                                                 , tLcqx.ToUpper(), thisUser.True_Name);
                                             if (UResult2 != null && UResult2.success)
                                             {
-                                                // This sync record is keyed by the terminal IP
-                                                // rather than the terminal Id.
-                                                EquipmentSyncMessageLogical.UserSyncRecord(tequipment.IPAddress, user.VisiterGuid.ToString(), FaceEnum.UserSyncStatusEnum.用户写入成功);
+                                                EquipmentSyncMessageLogical.UserSyncRecord(tequipment.Id.ToString(), user.VisiterGuid.ToString(), FaceEnum.UserSyncStatusEnum.用户写入成功);
                                                 DataFace.Model.ResultInfo<List<DataFace.Model.FaceInfo>> CheckResult_Face = DataFace.FaceHelper.FindFace(tequipment.IPAddress, xiaoqu.XqPwd, user.VisiterGuid.ToString());
                                                 if (CheckResult_Face != null && CheckResult_Face.success && CheckResult_Face.data != null && CheckResult_Face.data.Count > 0)
                                                 {
@@ -2153,7 +2151,7 @@ namespace Logical
                                  , tLcqx.ToUpper(), user.True_Name);
                             if (ResultUser != null && ResultUser.success)
                             {
-                                EquipmentSyncMessageLogical.UserSyncRecord(tequipment.IPAddress, item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.用户写入成功);
+                                EquipmentSyncMessageLogical.UserSyncRecord(tequipment.Id.ToString(), item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.用户写入成功);
                                 //判断人脸是否写入成功步骤3
                                 DataFace.Model.ResultInfo<List<DataFace.Model.FaceInfo>> CheckResult = DataFace.FaceHelper.FindFace(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString());
                                 if (CheckResult != null && CheckResult.success && CheckResult.data != null && CheckResult.data.Count > 0)
@@ -2507,9 +2505,7 @@ namespace Logical
                                     , item.UserId.ToString(), tLcqx.ToUpper(), user.True_Name);
                             if (UResult != null && UResult.success)
                             {
-                                // This sync record is keyed by the terminal IP rather than the
-                                // terminal Id.
-                                EquipmentSyncMessageLogical.UserSyncRecord(tequipment.IPAddress, item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.用户写入成功);
+                                EquipmentSyncMessageLogical.UserSyncRecord(tequipment.Id.ToString(), item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.用户写入成功);
 
                                 //判断人脸是否写入成功
                                 DataFace.Model.ResultInfo<List<DataFace.Model.FaceInfo>> CheckResult = DataFace.FaceHelper.FindFace(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString());

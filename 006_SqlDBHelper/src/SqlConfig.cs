@@ -15,7 +15,7 @@ namespace SqlDBHelper
         /// <summary>
         /// SQL类型
         /// </summary>
-        private SqlType _sqlType = SqlType.Sqlite;
+        private SqlType _sqlType = SqlType.SQLite;
         /// <summary>
         /// SQL字符串
         /// </summary>
@@ -66,12 +66,10 @@ namespace SqlDBHelper
                     break;
                 case SqlType.Oracle:
                     break;
-                case SqlType.PostGreSql:
+                case SqlType.PostgresQL:
                     break;
-                case SqlType.Sqlite:
+                case SqlType.SQLite:
                     conn = new SQLiteConnection(_strDSN);
-                    break;
-                case SqlType.Access:
                     break;
                 default:
                     return null;
