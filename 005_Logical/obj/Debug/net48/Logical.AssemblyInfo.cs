@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Logical")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+04778599824a391f38c0b770c72b8b4d3411ea0d")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+b3309e2095d591eca4ca7a20f069c63fe81c9811")]
 [assembly: System.Reflection.AssemblyProductAttribute("Logical")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Logical")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
