@@ -25,9 +25,9 @@ namespace LibTools
                 System.Drawing.Image img = System.Drawing.Image.FromStream(webRequest.GetResponse().GetResponseStream());
                 string basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
-                string myPath = string.Format(basePath + @"\{0}\{1}\{2}\{3}\", "8138567247", DtId, equipmentID, UserId);
+                string myPath = string.Format(basePath + "{0}/{1}/{2}/{3}/", "8138567247", DtId, equipmentID, UserId);
                 string name = string.Format("{0}.JPG", Guid.NewGuid() + "-" + UserId);//文件名
-                string parentPath = string.Format(basePath + @"\{0}\{1}\{2}\", "8138567247", DtId, equipmentID);
+                string parentPath = string.Format(basePath + "{0}/{1}/{2}/", "8138567247", DtId, equipmentID);
                 if (!IsUnderFolder(parentPath, myPath) || Path.GetFileName(name) != name)
                 {
                     throw new ArgumentException("Invalid user id.", "UserId");

@@ -272,7 +272,7 @@ namespace Logical
         public static bool InsertUserBatch(List<UserMessage> Users)
         {
             string strSql = " insert into UserMessage(UserId,True_name,FaceUrl,XqId,DtId,Lcqx,ActiveDate,Call_Method,ActiveTime_Star,ActiveTime_End)"
-                         + " Values(@UserId,@True_name,@FaceUrl,@XqId,@DtId,@Lcqx,@ActiveDate,@Call_Method,@ActiveTime_Star,@ActiveTime_End) ";
+                         + " Values(@UserId,@True_Name,@FaceUrl,@XqId,@DtId,@Lcqx,@ActiveDate,@Call_Method,@ActiveTime_Star,@ActiveTime_End) ";
 
             SqlDBHelper.SqlConfig sqlconfig = new SqlDBHelper.SqlConfig();
             return sqlconfig.InsertBatch(strSql, Users);
