@@ -11,7 +11,7 @@ namespace FaceService
     /// <summary>
     /// 程序入口：登录平台，同步数据，启动二维码梯控服务和人脸机回调监听，定时巡检，并从标准输入接收MQTT消息
     /// </summary>
-    class Program
+    public static class Program
     {
         static int Main(string[] args)
         {
@@ -20,13 +20,7 @@ namespace FaceService
                 Console.WriteLine("用法: FaceService.exe 用户名 密码");
                 return 2;
             }
-            //数据库不存在时按表结构创建
-            string dbFile = AppDomain.CurrentDomain.BaseDirectory + "Information.db";
-            if (!File.Exists(dbFile))
-            {
-                new SqlConfig().UpdateSql(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "Information.sql"));
-            }
-            UpdateOnlineLogical.AddColumn();
+            PrepareDatabase();
             log4net.Config.XmlConfigurator.Configure();
 
             //登录
@@ -41,7 +35,47 @@ namespace FaceService
             MyService._XqInfo = xiaoqu;
             Console.WriteLine("登录成功：" + xiaoqu.xqName + "(" + xiaoqu.xqId + ")");
 
-            //事件输出
+            Subscribe();
+
+            //同步单元、设备和用户
+            EquipmentMessageLogical.GetSyncData(xiaoqu.xqId);
+            //二维码梯控服务和人脸机回调监听
+            MyService.Star();
+            HttpListenerLogical listener = new HttpListenerLogical();
+            listener.SetServiceMsg += Console.WriteLine;
+
+            //定时巡检
+            int interval = Convert.ToInt32(ConfigurationManager.AppSettings["TimerInterval"]);
+            Timer timer = new Timer(state => CheckAll(xiaoqu.xqId), null, interval, interval);
+
+            //每行一条MQTT消息，直到输入结束
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                MQTTMessageRecv.RecvMQTTMsg(line);
+            }
+            timer.Dispose();
+            return 0;
+        }
+
+        /// <summary>
+        /// 数据库不存在时按表结构创建，并添加通行记录上传状态字段
+        /// </summary>
+        public static void PrepareDatabase()
+        {
+            string dbFile = AppDomain.CurrentDomain.BaseDirectory + "Information.db";
+            if (!File.Exists(dbFile))
+            {
+                new SqlConfig().UpdateSql(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Information.sql")));
+            }
+            UpdateOnlineLogical.AddColumn();
+        }
+
+        /// <summary>
+        /// 订阅各业务类的事件并输出到控制台
+        /// </summary>
+        public static void Subscribe()
+        {
             MyService.setText += Console.WriteLine;
             MyService.onConnecte += (connection, client) => Console.WriteLine("连接数:" + client.Count);
             MyService.Restar += MyService.ReStar;
@@ -67,25 +101,6 @@ namespace FaceService
             RecordMessageLogical.OptionRecord += Console.WriteLine;
             RecordMessageLogical.UploadRecord += Console.WriteLine;
 
-            //同步单元、设备和用户
-            EquipmentMessageLogical.GetSyncData(xiaoqu.xqId);
-            //二维码梯控服务和人脸机回调监听
-            MyService.Star();
-            HttpListenerLogical listener = new HttpListenerLogical();
-            listener.SetServiceMsg += Console.WriteLine;
-
-            //定时巡检
-            int interval = Convert.ToInt32(ConfigurationManager.AppSettings["TimerInterval"]);
-            Timer timer = new Timer(state => CheckAll(xiaoqu.xqId), null, interval, interval);
-
-            //每行一条MQTT消息，直到输入结束
-            string line;
-            while ((line = Console.ReadLine()) != null)
-            {
-                MQTTMessageRecv.RecvMQTTMsg(line);
-            }
-            timer.Dispose();
-            return 0;
         }
 
         /// <summary>
