@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Logical;
@@ -22,6 +23,10 @@ namespace Tests
         public const string Key2 = "84E0F4200F00002", Key3 = "84E0F4200F20003", Key4 = "84E0F4200F40004";
         public static readonly string Root = FindRoot();
         public static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
+        /// <summary>
+        /// The address HttpListenerLogical binds (this host's first address, as the program takes it).
+        /// </summary>
+        public static readonly string HostIp = Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString();
         public readonly loginInfo XqInfo;
         public readonly Dictionary<string, Terminal> Terminals = new Dictionary<string, Terminal>();
         private readonly Process cloud;
@@ -38,7 +43,7 @@ namespace Tests
             WaitPort("127.0.0.1", 8080);
             Terminals["127.0.0.2"] = new Terminal("127.0.0.2", Key2);
             Terminals["127.0.0.3"] = new Terminal("127.0.0.3", Key3);
-            Terminals["127.0.0.4"] = new Terminal("127.0.0.4", Key4, "face8 127.0.0.1");
+            Terminals["127.0.0.4"] = new Terminal("127.0.0.4", Key4, "face8 " + HostIp);
             XqInfo = LoginLogical.LoginApi("admin", "admin123").result.info;
             CommunityLogical.AddCommunity(XqInfo);
             MyService._XqInfo = XqInfo;
