@@ -17,19 +17,10 @@ namespace LibTools
         /// 十六进制文本（ASCII 字节，无空格）转为字节
         /// </summary>
         /// <param name="ascii">一行十六进制文本</param>
-        /// <returns>帧字节；长度为奇数或含非十六进制字符时抛出 FormatException</returns>
+        /// <returns>帧字节；含非十六进制字符时抛出 FormatException</returns>
         public static byte[] ASCIIToByte(byte[] ascii)
         {
-            if (ascii.Length % 2 != 0)
-            {
-                throw new FormatException("十六进制文本长度错误");
-            }
-            byte[] result = new byte[ascii.Length / 2];
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = (byte)(HexValue(ascii[i * 2]) * 16 + HexValue(ascii[i * 2 + 1]));
-            }
-            return result;
+            return PublicLibHelper.StringToByte(Encoding.ASCII.GetString(ascii));
         }
 
         /// <summary>
@@ -100,17 +91,6 @@ namespace LibTools
             Array.Copy(frame, 5, check, 0, check.Length);
             frame[frame.Length - 1] = PublicLibHelper.xorArray(check);
             return Encoding.ASCII.GetBytes(PublicLibHelper.byteTo16(frame).Replace(" ", "") + "\r\n");
-        }
-
-        /// <summary>
-        /// 一个十六进制字符的值
-        /// </summary>
-        private static int HexValue(byte c)
-        {
-            if (c >= '0' && c <= '9') return c - '0';
-            if (c >= 'A' && c <= 'F') return c - 'A' + 10;
-            if (c >= 'a' && c <= 'f') return c - 'a' + 10;
-            throw new FormatException("非十六进制字符：" + (char)c);
         }
     }
 }
