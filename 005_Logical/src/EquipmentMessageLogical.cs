@@ -45,7 +45,7 @@ namespace Logical
         public static bool CheckUnonline(string xiaoquid)
         {
               
-            List<Model.db.UnitMessage> allUnitdb = UnitMessageLogical.GetUnit(xiaoquid);
+            List<Model.db.UnitMessage> allUnitdb = UnitMessageLogical.GetUnit(xiaoquid)?.SelectMany(b => UnitMessageLogical.GetUnit(xiaoquid, b.BuildingNum)).ToList();
             if (allUnitdb != null && allUnitdb.Count > 0)
             {
                 // One heartbeat pass is made per distinct unit id. Because GetEquipments also
