@@ -142,5 +142,5 @@ CREATE VIEW V_User_Equ_RecordMessage AS
 SELECT r.Id, (SELECT m.True_Name FROM UserMessage m WHERE CAST(m.UserId AS TEXT) = r.UserID OR m.VisiterGuid = r.UserID LIMIT 1) AS True_Name,
        u.BuildingNum || '-' || u.UnitNum AS UnitName, r.MacCode, e.OnlineStatus, r.RecordTime
 FROM RecordMessage r
-LEFT JOIN EquipmentMessage e ON e.MacCode = r.MacCode
+LEFT JOIN EquipmentMessage e ON e.Id = (SELECT Id FROM EquipmentMessage WHERE MacCode = r.MacCode LIMIT 1)
 LEFT JOIN UnitMessage u ON u.DtId = e.DtId;

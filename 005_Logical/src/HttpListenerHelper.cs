@@ -404,7 +404,7 @@ namespace Logical
                 {
                     if (string.IsNullOrEmpty(EquList.UpdateTime))
                     {
-                        EquipmentMessageLogical.UpdateHeartTime(DeviceKey, EquList.Session, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                        EquipmentMessageLogical.UpdateHeartTime(EquList.MacCode, EquList.Session, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                     else
                     {
