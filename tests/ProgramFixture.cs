@@ -29,7 +29,7 @@ namespace Tests
         public static readonly string HostIp = Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString();
         public readonly loginInfo XqInfo;
         public readonly Dictionary<string, Terminal> Terminals = new Dictionary<string, Terminal>();
-        private readonly Process cloud;
+        public readonly Process Cloud;
         private readonly Lazy<HttpListenerLogical> listener = new Lazy<HttpListenerLogical>(() => new HttpListenerLogical());
         private readonly Lazy<bool> service = new Lazy<bool>(() => { MyService.Star(); return true; });
 
@@ -39,7 +39,7 @@ namespace Tests
             FaceService.Program.PrepareDatabase();
             log4net.Config.XmlConfigurator.Configure();
             FaceService.Program.Subscribe();
-            cloud = Start("stubs/CloudApi/bin/Debug/net48/CloudApi.exe", Root + "stubs/CloudApi/data.json");
+            Cloud = Start("stubs/CloudApi/bin/Debug/net48/CloudApi.exe", Root + "stubs/CloudApi/data.json");
             WaitPort("127.0.0.1", 8080);
             Terminals["127.0.0.2"] = new Terminal("127.0.0.2", Key2);
             Terminals["127.0.0.3"] = new Terminal("127.0.0.3", Key3);
@@ -103,7 +103,7 @@ namespace Tests
         public void Dispose()
         {
             foreach (var t in Terminals.Values) t.Process.Kill();
-            cloud.Kill();
+            Cloud.Kill();
         }
 
         private static string FindRoot()
