@@ -25,7 +25,7 @@ namespace Tests
         /// </summary>
         public static void Online(ProgramFixture fx)
         {
-            Sql("delete from UnitMessage; delete from EquipmentMessage");
+            Db.Exec("delete from UnitMessage; delete from EquipmentMessage");
             EquipmentMessageLogical.GetSyncData(fx.XqInfo.xqId);
             EquipmentMessageLogical.UpdateEquipmentMac(Face3, Equipment(Face3).Id);
             EquipmentMessageLogical.UpdateEquipmentMac(Unit2, Equipment(Unit2).Id);
@@ -55,7 +55,6 @@ namespace Tests
 
         public static UserMessage Row(int id, int dtid = 1) => UserMessageLogical.GetUserByUid(id.ToString(), dtid.ToString());
 
-        public static void Sql(string sql) => new SqlDBHelper.SqlConfig().UpdateSql(sql);
     }
 
     /// <summary>
@@ -162,7 +161,7 @@ namespace Tests
             });
             Assert.Equal("01000F080000000000000006", Residents.Face8Person("7413").PersonExtension.PersonData5);
             Assert.Null(Residents.Face8Person("7414"));
-            Residents.Sql("delete from UserMessage where UserId in (7411,7412)");
+            Db.Exec("delete from UserMessage where UserId in (7411,7412)");
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace Tests
         {
             Residents.Online(fx);
             Push(Residents.Resident(7602));
-            Residents.Sql("update EquipmentMessage set OnlineStatus='0' where IPAddress='" + Residents.Face8 + "'");
+            Db.Exec("update EquipmentMessage set OnlineStatus='0' where IPAddress='" + Residents.Face8 + "'");
             UserMessageLogical.DeleteUser(new List<UserMessage> { Residents.Row(7602) });
 
             Assert.Null(Residents.Person(Residents.Face3, "7602"));
@@ -72,7 +72,7 @@ namespace Tests
         public void DeletePassTimeUserRemovesExpiredFromTerminalsAndExpiredVisitorRows()
         {
             Residents.Online(fx);
-            Residents.Sql("delete from UserMessage where ActiveDate<'" + DateTime.Now.ToString("yyyy-MM-dd") + "'");
+            Db.Exec("delete from UserMessage where ActiveDate<'" + DateTime.Now.ToString("yyyy-MM-dd") + "'");
             Push(Residents.Resident(7611, date: "2020-01-01 00:00:00"), Residents.Resident(7612));
             var visitor = Visitor("2020-01-01 00:00:00");
             UserMessageLogical.DeletePassTimeUser();
@@ -84,7 +84,7 @@ namespace Tests
             Assert.NotNull(Residents.Row(7611));
             Assert.Null(UserMessageLogical.GetUser(visitor.Id));
             Assert.NotNull(Residents.Person(Residents.Face3, "7612"));
-            Residents.Sql("delete from UserMessage where UserId=7611");
+            Db.Exec("delete from UserMessage where UserId=7611");
         }
 
         [Fact]
@@ -96,7 +96,7 @@ namespace Tests
 
             Assert.Empty(Residents.Syncs(Residents.Face3, "7621"));
             Assert.NotEmpty(Residents.Syncs(Residents.Face3, "7622"));
-            Residents.Sql("delete from UserMessage where UserId=7621");
+            Db.Exec("delete from UserMessage where UserId=7621");
         }
     }
 }
