@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -9,7 +10,7 @@ namespace Tests
         [Fact]
         public void PageRules()
         {
-            var paper = new DataPaper.DataPaper { PageSize = 10, RecordCount = 95 };
+            var paper = new DataPaper.DataPaper { RecordCount = 95 };
             Assert.Equal(10, paper.PageCount);
             paper.PageIndex = 0;
             Assert.Equal(1, paper.PageIndex);
@@ -17,9 +18,18 @@ namespace Tests
             int asked = 0;
             paper.EventPaging += (index, size) => asked = index;
             var box = (TextBox)typeof(DataPaper.DataPaper).GetField("CurrentPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(paper);
+            Action<string, EventArgs> raise = (name, e) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { e });
+            var letter = new KeyPressEventArgs('a');
+            var digit = new KeyPressEventArgs('7');
+            raise("OnKeyPress", letter);
+            raise("OnKeyPress", digit);
+            Assert.True(letter.Handled);
+            Assert.False(digit.Handled);
+            box.Text = "7";
+            raise("OnKeyDown", new KeyEventArgs(Keys.Enter));
+            Assert.Equal(7, asked);
             box.Text = "12";
-            typeof(DataPaper.DataPaper).GetMethod("CurrentPage_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(paper, new object[] { box, new KeyEventArgs(Keys.Enter) });
+            raise("OnKeyDown", new KeyEventArgs(Keys.Enter));
             Assert.Equal(10, paper.PageIndex);
             Assert.Equal(10, asked);
         }

@@ -11,7 +11,7 @@ namespace Example
         [STAThread]
         static void Main()
         {
-            var paper = new DataPaper.DataPaper { Dock = DockStyle.Top, PageSize = 10, RecordCount = 95 };
+            var paper = new DataPaper.DataPaper { Dock = DockStyle.Top, RecordCount = 95 };
             paper.EventPaging += (pageIndex, pageSize) => Console.WriteLine("第" + pageIndex + "页，每页" + pageSize + "条");
             var form = new Form { Text = "DataPaper", Width = 640, Height = 120 };
             form.Controls.Add(paper);

@@ -138,6 +138,8 @@ namespace DataPaper
             this.CurrentPage.Size = new System.Drawing.Size(32, 21);
             this.CurrentPage.TabIndex = 21;
             this.CurrentPage.Click += new System.EventHandler(this.CurrentPage_TextChanged);
+            this.CurrentPage.KeyDown += new System.Windows.Forms.KeyEventHandler(this.CurrentPage_KeyDown);
+            this.CurrentPage.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.CurrentPage_KeyPress);
             // 
             // label2
             // 
@@ -230,6 +232,7 @@ namespace DataPaper
             this.Controls.Add(this.label1);
             this.Name = "UserControl1";
             this.Size = new System.Drawing.Size(630, 35);
+            this.Load += new System.EventHandler(this.DataPaper_Load);
             ((System.ComponentModel.ISupportInitialize)(this.Pic_LastPage)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Pic_NextPage)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.Pic_PrePage)).EndInit();
