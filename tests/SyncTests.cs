@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using DataFace;
 using Logical;
 using Model.db;
@@ -130,6 +131,9 @@ namespace Tests
             var users = Db.Rows<UserMessage>("select * from UserMessage where UserId in (101,102,103) order by UserId");
             Assert.Equal(new[] { "Zhang Wei", "Li Na", "Wang Fang" }, users.Select(u => u.True_Name));
             Assert.Equal("2028-12-31 23:59:59|1,3,64|2|1001", string.Join("|", users[2].ActiveDate, users[2].Lcqx, users[2].DtId, users[2].XqId));
+            // A second download over residents already stored updates them and returns.
+            Assert.True(Task.Run(() => UserMessageLogical.GetUserMsg(fx.XqInfo.xqId)).Wait(10000));
+            Assert.Equal(3, Db.Rows<int>("select count(*) from UserMessage where UserId in (101,102,103)").Single());
 
             var page = UserMessageLogical.GetUserApi(fx.XqInfo.xqId, "2", "2");
             Assert.Equal(3, page.total);

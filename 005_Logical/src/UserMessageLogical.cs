@@ -194,10 +194,9 @@ namespace Logical
                 UserCount(userApi.total);
                 int i = 0;//摄入记录
                 int num = 1;
-                // Paging starts at page 1, which was already fetched above. Only rows newly
-                // inserted on a page add to i, and the page number advances only after
-                // InsertUserBatch returns true. The loop runs until i reaches the platform's
-                // total.
+                // Paging starts at page 1, which was already fetched above. Every resident of a
+                // fetched page adds to i, stored or not, and the page number advances after each
+                // page. The loop runs until i reaches the platform's total.
                 do
                 {
                     if (num > 1)
@@ -246,9 +245,9 @@ namespace Logical
                     if (suer)
                     {
                         UserStep(users.Count);
-                        i += users.Count;
-                        num++;
                     }
+                    i += userApi.list.Count;
+                    num++;
                     
                 } while (i < userApi.total);
                      
