@@ -133,7 +133,10 @@ namespace Tests
             Assert.Equal("2028-12-31 23:59:59|1,3,64|2|1001", string.Join("|", users[2].ActiveDate, users[2].Lcqx, users[2].DtId, users[2].XqId));
             // A second download over residents already stored updates them and returns.
             Assert.True(Task.Run(() => UserMessageLogical.GetUserMsg(fx.XqInfo.xqId)).Wait(10000));
-            Assert.Equal(3, Db.Rows<int>("select count(*) from UserMessage where UserId in (101,102,103)").Single());
+            users = Db.Rows<UserMessage>("select * from UserMessage where UserId in (101,102,103) order by UserId");
+            Assert.Equal(new[] { 101, 102, 103 }, users.Select(u => u.UserId));
+            Assert.Equal("2028-12-31 23:59:59|08:00|20:00|http://127.0.0.1:8080/photo/103.jpg",
+                string.Join("|", users[2].ActiveDate, users[2].ActiveTime_Star, users[2].ActiveTime_End, users[2].FaceUrl));
 
             var page = UserMessageLogical.GetUserApi(fx.XqInfo.xqId, "2", "2");
             Assert.Equal(3, page.total);

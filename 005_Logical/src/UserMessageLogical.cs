@@ -236,6 +236,10 @@ namespace Logical
                             msg.True_Name = item.true_name;
                             msg.Lcqx = item.lcqx;
                             msg.DtId = item.dt_id;
+                            msg.ActiveDate = Convert.ToDateTime(item.yxq_end).ToString("yyyy-MM-dd HH:mm:ss");
+                            msg.FaceUrl = item.face_url;
+                            msg.ActiveTime_Star = item.start_time;
+                            msg.ActiveTime_End = item.end_time;
                             UpdateUserMsg(msg);
                         }
                     }
