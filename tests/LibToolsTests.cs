@@ -52,6 +52,9 @@ namespace Tests
                 server.Close();
             }
             Assert.Null(ImageDownload.ImgSave("http://127.0.0.1:8080/photo/none.jpg", "202", 1, 1));
+            Assert.Null(ImageDownload.ImgSave("http://127.0.0.1:1/101.jpg", "203", 1, 1));
+            Assert.Null(ImageDownload.CheckImg("http://127.0.0.1:1/101.jpg"));
+            Assert.Null(ImageDownload.ImgSave("", "204", 1, 1));
             Assert.Throws<ArgumentException>(() => ImageDownload.ImgSave("http://127.0.0.1:8080/photo/101.jpg", "..", 1, 1));
         }
 

@@ -9,6 +9,10 @@ namespace LibTools
     {
         public static System.Drawing.Image ImgSave(string url,String UserId,int DtId,int equipmentID)
         {
+            if (string.IsNullOrEmpty(url))
+            {
+                return null;
+            }
             System.Net.WebRequest webRequest;         
             webRequest = System.Net.WebRequest.Create(url);
             System.Net.HttpWebResponse response;
@@ -20,9 +24,9 @@ namespace LibTools
             {
                 response = (System.Net.HttpWebResponse)ex.Response;
             }
-            if (response.StatusCode.ToString() == "OK")
+            if (response != null && response.StatusCode.ToString() == "OK")
             {
-                System.Drawing.Image img = System.Drawing.Image.FromStream(webRequest.GetResponse().GetResponseStream());
+                System.Drawing.Image img = System.Drawing.Image.FromStream(response.GetResponseStream());
                 string basePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
                 string myPath = string.Format(basePath + "{0}/{1}/{2}/{3}/", "8138567247", DtId, equipmentID, UserId);
@@ -85,6 +89,12 @@ namespace LibTools
                     hh = old.Height;
                 }
                 System.Drawing.Bitmap hbmp = SizeImageWithOldPercent(img, ww, hh);
+                img.Dispose();
+                response.Close();
+                if (hbmp == null)
+                {
+                    return null;
+                }
                 if (flag == 1)
                 {
                     hbmp.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
@@ -101,11 +111,16 @@ namespace LibTools
                 myEncoderParameter = new System.Drawing.Imaging.EncoderParameter(myEncoder, hhh);
                 myEncoderParameters.Param[0] = myEncoderParameter;
                 hbmp.Save(myPath + "Com_" + name, myImageCodecInfo, myEncoderParameters);//区分文件大小和宽高值  并进行压缩
+                hbmp.Dispose();
                 //创建完成后保存到指定路径
                 return System.Drawing.Image.FromFile(myPath + "Com_" + name);
             }
             else
             {
+                if (response != null)
+                {
+                    response.Close();
+                }
                 return null;
             }
         }
@@ -189,6 +204,7 @@ namespace LibTools
 
                 myGraphic.DrawImage(cutImg, new Rectangle(0, 0, iWidth, iHeight), new Rectangle(0, 0, cutImg.Width, cutImg.Height), GraphicsUnit.Pixel);
                 myGraphic.Dispose();
+                cutImg.Dispose();
 
                 return bitmapOfCompressed;
             }
@@ -252,6 +268,10 @@ namespace LibTools
         /// <returns></returns>
         public static System.Drawing.Image CheckImg(string url)
         {
+            if (string.IsNullOrEmpty(url))
+            {
+                return null;
+            }
             System.Net.WebRequest webRequest;
             webRequest = System.Net.WebRequest.Create(url);
             System.Net.HttpWebResponse response;
@@ -263,14 +283,22 @@ namespace LibTools
             {
                 response = (System.Net.HttpWebResponse)ex.Response;
             }
-            if (response.StatusCode.ToString() == "OK")
+            if (response != null && response.StatusCode.ToString() == "OK")
             {
-                System.Drawing.Image img = System.Drawing.Image.FromStream(webRequest.GetResponse().GetResponseStream());
+                MemoryStream ms = new MemoryStream();
+                response.GetResponseStream().CopyTo(ms);
+                response.Close();
+                ms.Position = 0;
+                System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
             
                 return img;
             }
             else
             {
+                if (response != null)
+                {
+                    response.Close();
+                }
                 return null;
             }
            
@@ -385,7 +413,7 @@ namespace LibTools
                         if (fi.Length > 1024 * size)
                         {
                             flag = flag - 10;
-                            CompressImage(sFile, dFile, flag, size, false);
+                            return CompressImage(sFile, dFile, flag, size, false);
                         }
                     }
                     else
