@@ -47,6 +47,10 @@ namespace LibTools
             }
             catch (Exception e)
             {
+                if (e is WebException we && we.Response != null)
+                {
+                    we.Response.Close();
+                }
                 return e.ToString();
             }
         }
