@@ -228,8 +228,9 @@ namespace SqlDBHelper
             }
             catch (Exception)
             {
-                // This is the only method that rethrows. A failure here reaches the caller, and
-                // the connection is not closed on this path.
+                // This is the only method that rethrows. A failure here reaches the caller, after
+                // the connection is closed.
+                CloseConnect();
                 throw;
             }
         }
