@@ -17,7 +17,8 @@ namespace Tests
 
             int asked = 0;
             paper.EventPaging += (index, size) => asked = index;
-            var box = (TextBox)typeof(DataPaper.DataPaper).GetField("CurrentPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(paper);
+            Func<string, object> field = name => typeof(DataPaper.DataPaper).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(paper);
+            var box = (TextBox)field("CurrentPage");
             Action<string, EventArgs> raise = (name, e) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { e });
             var letter = new KeyPressEventArgs('a');
             var digit = new KeyPressEventArgs('7');
@@ -29,9 +30,14 @@ namespace Tests
             raise("OnKeyDown", new KeyEventArgs(Keys.Enter));
             Assert.Equal(7, asked);
             box.Text = "12";
+            Assert.Equal("10", box.Text);
             raise("OnKeyDown", new KeyEventArgs(Keys.Enter));
             Assert.Equal(10, paper.PageIndex);
             Assert.Equal(10, asked);
+            box.Text = "ab";
+            Assert.Equal("10", box.Text);
+            box.Text = "";
+            raise("OnKeyDown", new KeyEventArgs(Keys.Enter));
         }
     }
 }

@@ -137,7 +137,7 @@ namespace DataPaper
             this.CurrentPage.Name = "CurrentPage";
             this.CurrentPage.Size = new System.Drawing.Size(32, 21);
             this.CurrentPage.TabIndex = 21;
-            this.CurrentPage.Click += new System.EventHandler(this.CurrentPage_TextChanged);
+            this.CurrentPage.TextChanged += new System.EventHandler(this.CurrentPage_TextChanged);
             this.CurrentPage.KeyDown += new System.Windows.Forms.KeyEventHandler(this.CurrentPage_KeyDown);
             this.CurrentPage.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.CurrentPage_KeyPress);
             // 

@@ -194,7 +194,7 @@ namespace DataPaper
 
         private void CurrentPage_KeyDown(object sender, KeyEventArgs e)//跳转
         {
-            if (e.KeyCode == Keys.Enter)
+            if (e.KeyCode == Keys.Enter && CurrentPage.Text != "")
             {
                 // Numbers above PageCount jump to the last page. When PageCount is 0, the setter
                 // turns that into page 1.
@@ -207,7 +207,8 @@ namespace DataPaper
                 {
                     PageIndex = Convert.ToInt32(CurrentPage.Text);
                 }
-                // This fires on every Enter press, even when the page did not change.
+                // This fires on every Enter press with a number in the box, even when the page did not
+                // change.
                 EventPaging?.Invoke(PageIndex, PageSize);
             }
         }
@@ -229,14 +230,14 @@ namespace DataPaper
         #region 数据按总页数输入
 
         /// <summary>
-        /// The designer attaches this to the box's Click event. It caps the typed number at
-        /// PageCount.
+        /// The designer attaches this to the box's TextChanged event. It caps the typed number at
+        /// PageCount, and text that is no number becomes PageCount too.
         /// </summary>
         private void CurrentPage_TextChanged(object sender, EventArgs e)//数据按总页数输入
         {
             if (CurrentPage.Text != null && CurrentPage.Text != "")
             {
-                if (int.Parse(CurrentPage.Text) > PageCount)
+                if (!int.TryParse(CurrentPage.Text, out int page) || page > PageCount)
                 {
                     CurrentPage.Text = PageCount.ToString();
                 }
