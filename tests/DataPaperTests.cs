@@ -38,6 +38,11 @@ namespace Tests
             Assert.Equal("10", box.Text);
             box.Text = "";
             raise("OnKeyDown", new KeyEventArgs(Keys.Enter));
+
+            // 95 records at 50 a page: page 10 of 10 becomes page 2 of 2
+            ((ComboBox)field("PageSizeItems")).SelectedItem = "50";
+            Assert.Equal(2, paper.PageCount);
+            Assert.Equal(2, asked);
         }
     }
 }

@@ -132,9 +132,11 @@ namespace DataPaper
 
         private void PageSizeItems_SelectedIndexChanged(object sender, EventArgs e) //每页条数
         {
-            // The combo text must parse as an integer here. PageIndex is kept as it is, and both
-            // values go to the host.
+            // The combo text must parse as an integer here. PageCount follows the new size, PageIndex
+            // is kept unless it is past the new last page, and both values go to the host.
             PageSize = Convert.ToInt32(PageSizeItems.Text);
+            CalculatePageCount();
+            PageIndex = Math.Min(PageIndex, PageCount);
             EventPaging?.Invoke(PageIndex, PageSize);
         }
 
