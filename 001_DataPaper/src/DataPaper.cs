@@ -50,8 +50,8 @@ namespace DataPaper
                 {
                     FirstPage.Image = Resources.shouyebukeyong;
                     Pic_PrePage.Image = Resources.shangyiyebky;
-                    Pic_NextPage.Image = Resources.xiayiyebky;
-                    Pic_LastPage.Image = Resources.moyebky;
+                    Pic_NextPage.Image = PageCount > 1 ? Resources.xiayiyeky : Resources.xiayiyebky;
+                    Pic_LastPage.Image = PageCount > 1 ? Resources.moyeky : Resources.moyebky;
                 }
             }
         }
