@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MessageWithoutKnownOrderIsIgnoredAndBadJsonIsLogged()
+        public void MessageWithoutKnownOrderIsIgnoredAndFailuresAreLogged()
         {
             var user = new { UserId = 9002, True_Name = "Ignored", XqId = fx.XqId, DtId = 902, Lcqx = "2", ActiveDate = "2030-01-01", PassTime = "07:00,21:00" };
             Assert.Equal("", Send(new { data = new[] { user } }));
@@ -74,9 +74,18 @@ namespace Tests
             Assert.True(ProgramFixture.Eventually(() => UserMessageLogical.GetUserByUid("9004", "902") != null));
             Assert.Null(UserMessageLogical.GetUserByUid("9002", "902"));
             UserMessageLogical.DeleteUserMsg(9004, "902");
+
+            // deletes whose unit has no community or unit row fail in their task: logged, the program goes on
+            var sql = new SqlConfig();
+            Send(new { Order = "Equ_Add", data = new[] { new { DtId = 903, DtMacID = 93, IPAddress = "127.0.0.9", EquipmentType = 2, OnlineStatus = 1 } } });
+            Assert.True(ProgramFixture.Eventually(() => sql.GetInfoCounts("select count(*) from EquipmentMessage where DtId=903") == 1));
+            Send(new { Order = "Unit_Delete", model = new { DtId = 903 } });
+            Send(new { Order = "Equ_Delete", model = new { DtId = 903 } });
             string log = Path.Combine(ProgramFixture.Base, "log", DateTime.Now.ToString("yyyyMMdd") + ".log");
-            using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                Assert.Contains(bad, reader.ReadToEnd());
+            Func<string> text = () => { using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) return reader.ReadToEnd(); };
+            Assert.Contains(bad, text());
+            Assert.True(ProgramFixture.Eventually(() => text().Contains("Unit_Delete,") && text().Contains("Equ_Delete,")));
+            sql.UpdateSql("delete from EquipmentMessage where DtId=903");
         }
     }
 }

@@ -195,12 +195,19 @@ namespace Logical
         /// </summary>
         private static async void Unit_Delete(MQTTMsg<Model.db.UnitMessage> Msg)
         {
-            if (Msg != null && Msg.model != null)
+            try
             {
-                await Task.Run(() =>
+                if (Msg != null && Msg.model != null)
                 {
-                    UnitMessageLogical.DeleteElevator(Msg.model);
-                });
+                    await Task.Run(() =>
+                    {
+                        UnitMessageLogical.DeleteElevator(Msg.model);
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                Log4NetHelper.WriteErrorLog("Unit_Delete,接收到mqtt消息，消息内容：" + JsonConvert.SerializeObject(Msg), ex);
             }
         }
 
@@ -257,12 +264,19 @@ namespace Logical
         /// </summary>
         private static async void Equ_Delete(MQTTMsg<Model.db.EquipmentMessage> Msg)
         {
-            if (Msg != null && Msg.model != null)
+            try
             {
-                await Task.Run(() =>
+                if (Msg != null && Msg.model != null)
                 {
-                    EquipmentMessageLogical.DeleteEquipment(Msg.model);
-                });
+                    await Task.Run(() =>
+                    {
+                        EquipmentMessageLogical.DeleteEquipment(Msg.model);
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                Log4NetHelper.WriteErrorLog("Equ_Delete,接收到mqtt消息，消息内容：" + JsonConvert.SerializeObject(Msg), ex);
             }
         }
         /// <summary>
