@@ -86,6 +86,7 @@ namespace Tests
         public void VisitorRideIsStoredOnceUploadedAndCounted()
         {
             var sql = new SqlConfig();
+            using (var stale = new Controller())
             using (var c = new Controller())
             {
                 string ride = Frame(Elevator, 0x65, 7, 0x00, 0x01, 0x23, 0x45, 5, 0x05, 0x20, 0x10, 0x30);
@@ -95,18 +96,22 @@ namespace Tests
                 Assert.Equal(new object[] { 2, 1, 11, 1, 5 }, new object[] { row.ltype, row.dtid, row.dtmacid, row.pos, row.CountNum });
                 Assert.Equal(DateTime.Now.Year + "-05-20 10:30:00", row.time);
                 Assert.True(ProgramFixture.Eventually(() => Said(platform, "POST QrNetwork.AccessLog", "indexes=774565")));
-                Assert.True(ProgramFixture.Eventually(() => Counts(sql, c).Count == 1));
+                Assert.True(ProgramFixture.Eventually(() => Counts(sql).Count > 0));
 
                 c.Send(ride);
                 c.Heartbeat();
                 Assert.Single(sql.GetInfoList<AccessRecords>("select * from accessrecords where id=774565"));
-
+                Assert.Single(Counts(sql));
+            }
+            // the controller comes back on a new port
+            using (var c = new Controller())
+            {
                 byte[] reply = c.Ask(Frame(Elevator, 0x6A, 10));
                 Assert.Equal(new byte[] { 0x6A, 7, 1, 7, 0x00, 0x01, 0x23, 0x45, 5 }, reply.Skip(12).Take(9).ToArray());
 
                 c.Send(Frame(Elevator, 0x6B, 0, 0, 10));
                 c.Heartbeat();
-                Assert.Empty(Counts(sql, c));
+                Assert.Empty(Counts(sql));
                 Assert.Equal(0, c.Ask(Frame(Elevator, 0x6A, 10))[14]);
             }
         }
@@ -124,8 +129,8 @@ namespace Tests
             }
         }
 
-        private static List<VisitoCountRecord> Counts(SqlConfig sql, Controller c) =>
-            sql.GetInfoList<VisitoCountRecord>("select * from VisitoCountRecord where IPAddress=@ip", new { ip = c.Local });
+        private static List<VisitoCountRecord> Counts(SqlConfig sql) =>
+            sql.GetInfoList<VisitoCountRecord>("select * from VisitoCountRecord where IPAddress='127.0.0.1'");
 
         private static string Frame(string mac, byte cmd, params byte[] data)
         {
@@ -148,8 +153,6 @@ namespace Tests
                 client.ReceiveTimeout = 10000;
                 reader = new StreamReader(client.GetStream(), Encoding.ASCII);
             }
-
-            public string Local => client.Client.LocalEndPoint.ToString();
 
             public void Send(string line)
             {

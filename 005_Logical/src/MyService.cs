@@ -149,15 +149,18 @@ namespace Logical
             client1.message = null;
             client1.ConnectionID = connection.ConnectionID;
 
-            if (client.Where(m => m.connection.RemoteEndPoint.Address == connection.RemoteEndPoint.Address).Count() == 0)
+            lock (client)
             {
-                client.Add(client1);
-            }
-            else
-            {
-                ClientHelper Same = client.Where(m => m.connection.RemoteEndPoint.Address == connection.RemoteEndPoint.Address).First();
-                client.Remove(Same);
-                client.Add(client1);
+                if (client.Where(m => m.connection.RemoteEndPoint.Address.Equals(connection.RemoteEndPoint.Address)).Count() == 0)
+                {
+                    client.Add(client1);
+                }
+                else
+                {
+                    ClientHelper Same = client.Where(m => m.connection.RemoteEndPoint.Address.Equals(connection.RemoteEndPoint.Address)).First();
+                    client.Remove(Same);
+                    client.Add(client1);
+                }
             }
             onConnecte(connection, client);
             setText("Msg-->链接ID：" + connection.ConnectionID + "建立连接\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
@@ -172,6 +175,7 @@ namespace Logical
         public override void OnReceived(Sodao.FastSocket.SocketBase.IConnection connection, CommandLineMessage message)
         {
             base.OnReceived(connection, message);
+            lock (client)
                 if (client.Count > 0 && client.Where(m => m.ConnectionID == connection.ConnectionID).Count() > 0)
                 {
                     client.Where(m => m.ConnectionID == connection.ConnectionID).FirstOrDefault().message = message;
@@ -464,7 +468,7 @@ namespace Logical
                                     }
                                     int num = Convert.ToInt32(messageText[14]);
                                     
-                                    string ip = connection.RemoteEndPoint.ToString();
+                                    string ip = connection.RemoteEndPoint.Address.ToString();
                                     setText("接收-->链接ID：" + connection.ConnectionID + "请求0x6A【访客索引剩余次数】" + " IP：" + ip + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
 
                                     SqlConfig sqlConfig = new SqlConfig();
@@ -484,7 +488,7 @@ namespace Logical
                                         break;
                                     }
                                     int num = Convert.ToInt32(messageText[16]);
-                                    string ip = connection.RemoteEndPoint.ToString();
+                                    string ip = connection.RemoteEndPoint.Address.ToString();
                                     setText("接收-->链接ID：" + connection.ConnectionID + "请求0x6B【终端应答访客索引剩余次数】" + " IP：" + ip + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
                                     SqlConfig sqlConfig = new SqlConfig();
                                     string comm = " select * from VisitoCountRecord where IPAddress=@ip order by id asc limit " + num + "";
@@ -589,13 +593,14 @@ namespace Logical
             if (Visitorinfo == null || Visitorinfo.Count == 0)
             {
                 #region 下发次数
+                lock (client)
                 foreach (ClientHelper client in client)
                 {
                     if (client != null)
                     {
                         if (client.connection != null)
                         {
-                            string ip = client.connection.RemoteEndPoint.ToString();
+                            string ip = client.connection.RemoteEndPoint.Address.ToString();
                             string upcmd = " insert into VisitoCountRecord(Circle,Indexs,IPAddress,CountNum)Values(@turns,@num,@ip,@Count)";
                             sqlConfig.UpdateSql(upcmd, new { turns = turns, num = num, ip = ip, Count = Count });
                         }
@@ -767,8 +772,12 @@ namespace Logical
         {
             base.OnDisconnected(connection, ex);
             //连接丢弃设置设备列表状态为false
-            ClientHelper Disconnect = client.Where(m => m.connection.RemoteEndPoint == connection.RemoteEndPoint).First();
-            client.Remove(Disconnect);
+            lock (client)
+            {
+                //同一地址重连时旧连接已被替换，可能已不在列表中
+                ClientHelper Disconnect = client.Where(m => m.connection.RemoteEndPoint == connection.RemoteEndPoint).FirstOrDefault();
+                client.Remove(Disconnect);
+            }
             Console.WriteLine(connection.RemoteEndPoint.ToString() + " disconnected");
         }
 
