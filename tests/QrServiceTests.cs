@@ -113,6 +113,11 @@ namespace Tests
                 c.Heartbeat();
                 Assert.Empty(Counts(sql));
                 Assert.Equal(0, c.Ask(Frame(Elevator, 0x6A, 10))[14]);
+
+                // an index with its high bit set, joined with the visitor number, past int
+                c.Send(Frame(Elevator, 0x65, 7, 0x80, 0x00, 0x00, 0x01, 5, 0x05, 0x20, 0x10, 0x30));
+                c.Heartbeat();
+                Assert.Single(sql.GetInfoList<AccessRecords>("select * from accessrecords where id=72147483649"));
             }
         }
 

@@ -355,7 +355,7 @@ namespace Logical
                                             setText("接收-->链接ID：" + connection.ConnectionID + "接受0x65【二维码上报乘梯命令】" + " 访客索引：" + turns + hexIndexes + " 剩余次数:" + strCount + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
 
                                             AccessRecords accessRecord = new AccessRecords();
-                                            accessRecord.id = Convert.ToInt32(turns.ToString() + hexIndexes.ToString());
+                                            accessRecord.id = Convert.ToInt64(turns.ToString() + ((uint)hexIndexes).ToString());
                                             accessRecord.ltype = 2;
                                             accessRecord.mac = strMac;
                                             if (devise.First().ltype == "1")
@@ -518,7 +518,7 @@ namespace Logical
                 bool result = false;
                 SqlConfig SqlConfig = new SqlConfig("", SqlType.SQLite);
 
-                string comm = " select * from AccessRecords where id=" + turns.ToString() + num.ToString() + " and ltype=2 and  CountNum=@Total";
+                string comm = " select * from AccessRecords where id=" + turns.ToString() + ((uint)num).ToString() + " and ltype=2 and  CountNum=@Total";
                 List<AccessRecords> record = SqlConfig.GetInfoList<AccessRecords>(comm, new { Total = Total });
                 if (record != null && record.Count > 0)
                     result = true;

@@ -5,7 +5,7 @@ namespace Model.db
         /// <summary>
         /// Unlock log row. The ltype codes are listed below.
         /// </summary>
-        public int id { get; set; }
+        public long id { get; set; }
         /// <summary>
         /// 开锁类型
         ///  1是蓝牙主设备
