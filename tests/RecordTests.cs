@@ -30,6 +30,9 @@ namespace Tests
         [Fact]
         public void PolledRecordsAreStoredOnceAndUploaded()
         {
+            // an online terminal without records, polled first, does not stop the others
+            EquipmentMessageLogical.ResetEquipment("127.0.0.2", CommunityLogical.GetCommunity(fx.XqId).XqPwd);
+            EquipmentMessageLogical.UpdateEquipmentMac("127.0.0.2", EquipmentMessageLogical.GetEquipment("127.0.0.2", 1).Id);
             fx.Terminals[Ip].Recognise("9501");
             Assert.True(ProgramFixture.Eventually(() => RecordMessageLogical.GetEquipmentRecord(fx.XqId) && Records("9501").Count > 0));
             Assert.True(RecordMessageLogical.GetEquipmentRecord(fx.XqId));
@@ -54,7 +57,7 @@ namespace Tests
                 fx.Terminals[Ip].Recognise("9502");
                 Assert.True(ProgramFixture.Eventually(() => RecordMessageLogical.GetEquipmentRecord(fx.XqId, id.ToString(), today)));
                 Assert.Equal(1, Assert.Single(Records("9502")).UploadState);
-                Assert.Contains(progress, m => m.StartsWith("查询到1条数据"));
+                Assert.Contains("查询到1条数据,共1页", progress);
                 Assert.Contains("第1页提交完毕", progress);
             }
             finally

@@ -245,19 +245,18 @@ namespace Logical
                     var results = FaceRecords(equ.IPAddress, com.XqPwd, "-1", 20, 0, Time1, Time2);
                     if (!results.success)
                     {
-                        // A failing device or an empty window returns from the whole method, so
-                        // the devices after it are not polled in this call.
-                        return false;
+                        // A failing device or an empty window is skipped, and the devices after
+                        // it are still polled in this call.
+                        continue;
                     }
                     if (results.data.pageinfo == null || results.data.pageinfo.total == 0)
                     {
-                        return false;
+                        continue;
                     }
                     var Index = results.data.pageinfo.index;
                     var Size = results.data.pageinfo.size;
-                    // Page 0 reuses the first response; later pages are fetched. The loop stops at
-                    // Index == Size, which treats size as the last page index. The manual version
-                    // reports it as size+1 pages.
+                    // Page 0 reuses the first response; later pages are fetched. size is the
+                    // page count, so the loop stops at Index == Size.
                     do
                     {
                         if (Index > 0)
@@ -349,7 +348,7 @@ namespace Logical
                 UploadRecord("请求失败,未获取到有效数据");
                 return false;
             }
-            UploadRecord("查询到" + results.data.pageinfo.total + "条数据,共" + (results.data.pageinfo.size + 1) + "页");
+            UploadRecord("查询到" + results.data.pageinfo.total + "条数据,共" + results.data.pageinfo.size + "页");
             UploadRecord(ToJSON(results));
             UploadRecord("开始分批次进行提交");
             var Index = results.data.pageinfo.index;
