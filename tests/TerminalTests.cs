@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using DataFace;
 using FaceEnum;
 using Logical;
 using Model;
+using Model.db;
 using Xunit;
 
 namespace Tests
@@ -65,6 +67,24 @@ namespace Tests
             InitEquipmentLogical.AddUser(ip, pwd, "9402", "AB01", "Reset Me");
             EquipmentMessageLogical.ResetEquipment(ip, pwd);
             Assert.False(FaceHelper.FindPerson(ip, pwd, "9402").success);
+        }
+
+        [Fact]
+        public void UpdateResetsOnlyTheTerminalsNoLongerListed()
+        {
+            const string ip = "127.0.0.3";
+            Db.Exec("delete from UnitMessage where DtId=9; delete from EquipmentMessage where DtId=9");
+            UnitMessageLogical.InsertElevator(new UnitMessage { DtId = 9, BuildingNum = "9", UnitNum = "1", Control = "15", XqId = fx.XqId, DtType = "1" });
+            InitEquipmentLogical.SetPassWord(ip, pwd);
+            InitEquipmentLogical.AddUser(ip, pwd, "9403", "AB01", "Kept");
+            var kept = new List<EquipmentMessage> { new EquipmentMessage { DtId = 9, IPAddress = ip, MacCode = "", EquipmentType = 1 } };
+            EquipmentMessageLogical.UpdateEquipments(kept);
+            EquipmentMessageLogical.UpdateEquipments(kept);
+            Assert.True(FaceHelper.FindPerson(ip, pwd, "9403").success);
+
+            EquipmentMessageLogical.UpdateEquipments(new List<EquipmentMessage> { new EquipmentMessage { DtId = 9, IPAddress = "127.0.0.9", MacCode = "", EquipmentType = 1 } });
+            Assert.False(FaceHelper.FindPerson(ip, pwd, "9403").success);
+            Db.Exec("delete from UnitMessage where DtId=9; delete from EquipmentMessage where DtId=9");
         }
 
         [Fact]

@@ -720,8 +720,8 @@ namespace Logical
             {
                 Model.db.EquipmentMessage db = ListEquipment.Where(m => m.IPAddress == item.IPAddress && m.EquipmentType == item.EquipmentType).FirstOrDefault();
                 // An existing row is reused, keeping its Id-independent fields, only when its
-                // DtMacID is greater than 0. The matched row is removed from ListEquipment, so
-                // what remains in that list are the devices that are no longer wanted.
+                // DtMacID is greater than 0. The matched row is removed from ListEquipment either
+                // way, so what remains in that list are the devices that are no longer wanted.
                 if (db != null&&db.DtMacID>0)
                 {
                     ListEquipment.Remove(db);
@@ -733,6 +733,7 @@ namespace Logical
                 }
                 else
                 {
+                    ListEquipment.Remove(db);
                     CopyListEquipment.Add(item);
                 }
             }
@@ -756,8 +757,8 @@ namespace Logical
                 // 2 devices are only dropped from the table.
                 if (delitem.EquipmentType == 1)
                 {
-                    //脱离联网
-                    FaceHelper.reSet(delitem.IPAddress, DeviceModel.XqPwd);
+                    //脱离联网(库中密码为密文,设备用解密后的密码,同 CommunityLogical.GetCommunity)
+                    FaceHelper.reSet(delitem.IPAddress, DataFace.Bean.AESCrypt.Decrypt(DeviceModel.XqPwd).Replace(" ", ""));
                 }
             }
 
@@ -800,7 +801,7 @@ namespace Logical
             foreach (Model.db.EquipmentMessage delitem in ListEquipment.Where(m => !string.IsNullOrEmpty(m.IPAddress)))
             {
 
-                FaceHelper.reSet(delitem.IPAddress, DeviceModel.XqPwd);
+                FaceHelper.reSet(delitem.IPAddress, DataFace.Bean.AESCrypt.Decrypt(DeviceModel.XqPwd).Replace(" ", ""));
             }
 
             //清除当前单元数据
