@@ -52,6 +52,17 @@ namespace Tests
         }
 
         [Fact]
+        public void SyncDataPushesAStoredResidentsChangesToItsTerminal()
+        {
+            Residents.Online(fx);
+            Db.Exec("update UserMessage set Lcqx='1' where UserId=103");
+            UserMessageLogical.SyncUser(new List<UserMessage> { Residents.Row(103, 2) });
+            string stale = Residents.Person(Residents.Unit2, "103").lcqx;
+            EquipmentMessageLogical.GetSyncData(fx.XqInfo.xqId);
+            Assert.NotEqual(stale, Residents.Person(Residents.Unit2, "103").lcqx);
+        }
+
+        [Fact]
         public void EquipmentMessageRebuildsFromPlatformWithProgress()
         {
             Db.Exec("delete from UnitMessage; delete from EquipmentMessage");

@@ -382,8 +382,8 @@ namespace Logical
                             user.IsVisit = 0;
                             user.State = 0;
                             list.Add(user);
-                            // Updatelist collects both new and changed users but is never sent
-                            // anywhere; only new users in list are pushed to the devices.
+                            // Updatelist collects both new and changed users; all of them are
+                            // pushed to the devices once the new ones in list are inserted.
                             Updatelist.Add(user);
 
                         }
@@ -408,7 +408,7 @@ namespace Logical
                         }
                     }
                     //数据比对完，开始下发至设备
-                    if (list.Count > 0)
+                    if (Updatelist.Count > 0)
                     {
                         // A failed insert or push is only reported through the log callback, and
                         // paging still continues with the next page.
@@ -417,7 +417,7 @@ namespace Logical
                             UserMessageLogical.InsertUserBatch(list);
                             SyncDataCallBack("准备下发用户基本信息至设备");
                             SyncDataCallBack("开始下发用户信息...过程可能需要等待几分钟,请勿终止或关闭程序.");
-                            UserMessageLogical.SyncUser(list);
+                            UserMessageLogical.SyncUser(Updatelist);
                             SyncDataCallBack("用户数据下发完成");
                         }
                         catch(Exception ex)
