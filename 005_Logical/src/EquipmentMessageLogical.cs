@@ -150,13 +150,13 @@ namespace Logical
                             if (!string.IsNullOrEmpty(equ.UFaceIP))
                             {
                                 // CheckEquipment here ignores the type, so an IP that already
-                                // exists as either device type is skipped. Its continue also skips
-                                // the CFaceIP check for the same entry. Rows added to list earlier
-                                // in this unit are not in the database yet, so repeats within one
-                                // unit are not caught.
+                                // exists as either device type is skipped; the CFaceIP of the same
+                                // entry is still checked. Rows added to list earlier in this unit
+                                // are not in the database yet, so repeats within one unit are not
+                                // caught.
                                 if (CheckEquipment(equ.UFaceIP))
                                 {
-                                    continue;
+                                    //已存在则不插入
                                 }
                                 else
                                 {

@@ -31,7 +31,7 @@ namespace Logical
             {
                 str_where += " and SyncStatus=@SyncStatus";
             }
-            if (str_where.Trim() == "1=1")
+            if (str_where.Trim() == "where 1=1")
             {
                 return null;
             }
