@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using FaceEnum;
 using Logical;
@@ -32,6 +33,16 @@ namespace Tests
         {
             using (var client = new WebClient { Encoding = Encoding.UTF8 })
                 return client.UploadString("http://" + ProgramFixture.HostIp + path, body);
+        }
+
+        private static int Status(string url)
+        {
+            var req = (HttpWebRequest)WebRequest.Create(url);
+            req.Method = "POST";
+            req.ContentLength = 0;
+            req.Timeout = 5000;
+            try { using (var r = (HttpWebResponse)req.GetResponse()) return (int)r.StatusCode; }
+            catch (WebException e) { return e.Response == null ? 0 : (int)((HttpWebResponse)e.Response).StatusCode; }
         }
 
         private static FaceAPI<T> Face8<T, R>(string path, R data, string session = null) =>
@@ -122,6 +133,39 @@ namespace Tests
             Assert.Equal(ProgramFixture.Key4.ToLower(), row.MacCode);
             Assert.Equal(1, row.UploadState);
             UserMessageLogical.DeleteUserMsg(9202, "1");
+        }
+
+        [Fact]
+        public void RecordOfNonResidentIsStoredAndUnknownTerminalIsAnswered()
+        {
+            Bind("127.0.0.2");
+            new SqlConfig().UpdateSql("delete from RecordMessage where UserID='9204'");
+            long time = (long)(DateTime.Now - Epoch8).TotalMilliseconds;
+            string record = "http://" + ProgramFixture.HostIp + ":3300/Record?personId=9204&time=" + time + "&deviceKey=";
+            Assert.Equal(200, Status(record + ProgramFixture.Key2));
+            Assert.Equal(1, Assert.Single(Records("9204")).UploadState);
+            Assert.Equal(500, Status(record + "unknown"));
+            EquipmentMessageLogical.ResetEquipment("127.0.0.2", pwd);
+        }
+
+        [Fact]
+        public void ListenerOutlivesAbortedClientAndTellsWhyItCannotStart()
+        {
+            var helper = new HttpListenerHelper(new[] { "http://" + ProgramFixture.HostIp + ":3301/bare/" });
+            helper.Start();
+            for (int i = 0; i < 3; i++)
+                using (var client = new TcpClient(ProgramFixture.HostIp, 3301))
+                {
+                    byte[] request = Encoding.ASCII.GetBytes("POST /bare/ HTTP/1.1\r\nHost: " + ProgramFixture.HostIp + "\r\nContent-Length: 0\r\n\r\n");
+                    client.GetStream().Write(request, 0, request.Length);
+                    client.LingerState = new LingerOption(true, 0);
+                }
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(200, Status("http://" + ProgramFixture.HostIp + ":3301/bare/"));
+            helper.Stop();
+            string msg = null;
+            new HttpListenerLogical(m => msg = m);
+            Assert.Contains("监听启动失败", msg);
         }
     }
 }

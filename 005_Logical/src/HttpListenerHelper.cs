@@ -47,24 +47,34 @@ namespace Logical
 
         public void GetContextAsyncCallback(IAsyncResult ia)
         {
-            if (ia.IsCompleted)
+            try
             {
-                HttpListenerContext ctx = listerner.EndGetContext(ia);
-                ctx.Response.StatusCode = 200;
-                if (ResponseEvent != null)
+                if (ia.IsCompleted)
                 {
-                    ResponseEvent.BeginInvoke(ctx, null, null);
-                }
-                else
-                {
-                    BinaryWriter writer = new BinaryWriter(ctx.Response.OutputStream, new System.Text.UTF8Encoding());
-                    writer.Write("error: 服务器未处理");
-                    ctx.Response.Close();
-                    writer.Close();
-                    writer.Dispose();
+                    HttpListenerContext ctx = listerner.EndGetContext(ia);
+                    ctx.Response.StatusCode = 200;
+                    if (ResponseEvent != null)
+                    {
+                        ResponseEvent.BeginInvoke(ctx, null, null);
+                    }
+                    else
+                    {
+                        BinaryWriter writer = new BinaryWriter(ctx.Response.OutputStream, new System.Text.UTF8Encoding());
+                        writer.Write("error: 服务器未处理".ToCharArray());
+                        ctx.Response.Close();
+                        writer.Close();
+                        writer.Dispose();
+                    }
                 }
             }
-            listerner.BeginGetContext(ac, null);//进行下一步监听请求
+            catch (Exception)
+            {
+                //客户端中断请求或本次请求出错时,不影响下一次监听
+            }
+            if (listerner.IsListening)
+            {
+                listerner.BeginGetContext(ac, null);//进行下一步监听请求
+            }
         }
 
         public Dictionary<string, string> getData(HttpListenerContext ctx)
@@ -132,7 +142,7 @@ namespace Logical
                                 UnitMessage unit = UnitMessageLogical.GetUnit(equ.DtId);
                                 UserMessage userinfo = UserMessageLogical.GetUsers(personId, equ.DtId.ToString()).FirstOrDefault();
                                 //数据库 
-                                if (RecordMessageLogical.CheckRecord(personId, equ.DtMacID.ToString(), dtStart.AddMilliseconds(Convert.ToInt64(timestamp)).ToString("yyyy-MM-dd HH:mm:ss")) == false) //比对是否存在或在规定时间内,此时才保存记录
+                                if (unit != null && RecordMessageLogical.CheckRecord(personId, equ.DtMacID.ToString(), dtStart.AddMilliseconds(Convert.ToInt64(timestamp)).ToString("yyyy-MM-dd HH:mm:ss")) == false) //比对是否存在或在规定时间内,此时才保存记录
                                 {
                                     RecordMessage record = new RecordMessage();
                                     record.DtmacId = equ.DtMacID;
@@ -177,7 +187,7 @@ namespace Logical
                                 writer.Close();
                                 writer.Dispose();
                                 data["result"] = "{\"result\":1,\"success\":true}";
-                                data["Msg"] = "接受---->通行记录     姓名:" + userinfo.True_Name + "  时间：" + dtStart.AddMilliseconds(Convert.ToInt64(timestamp));
+                                data["Msg"] = "接受---->通行记录     姓名:" + userinfo?.True_Name + "  时间：" + dtStart.AddMilliseconds(Convert.ToInt64(timestamp));
                             }
                         }
                         else if (url.ToLower().Contains("captureinfo")) //face8 通行记录上传 /v1/face/captureinfo
@@ -273,7 +283,7 @@ namespace Logical
                             reader.Close();
                             Model.FaceAPI<HeartBeatModel> faceAPI = Newtonsoft.Json.JsonConvert.DeserializeObject<FaceAPI<HeartBeatModel>>(heartMsg);
                             bool rs = false;
-                            if (faceAPI != null && faceAPI.Data.DeviceInfo!=null)
+                            if (faceAPI != null && faceAPI.Data?.DeviceInfo!=null)
                             {
                                 rs = UpdateCFaceHeart(faceAPI.Data.DeviceInfo.DeviceMac.Replace(':', '-').ToLower(), faceAPI.Session);
                             }
@@ -291,10 +301,10 @@ namespace Logical
                             }
                             else
                             {
-                                data["Msg"] = "Face8--心跳 " + faceAPI.Data.DeviceInfo.DeviceIP + " 心跳错误";
+                                data["Msg"] = "Face8--心跳 " + faceAPI?.Data?.DeviceInfo?.DeviceIP + " 心跳错误";
                                 FaceAPI<object>  faceResultAPI = new FaceAPI<object>();
                                 faceResultAPI.Code = 0;                               
-                                faceResultAPI.Session = faceAPI.Session;
+                                faceResultAPI.Session = faceAPI?.Session;
                                 faceResultAPI.Message = "";
                                 faceResultAPI.TimeStamp = LibTools.PublicLibHelper.GetCurrentTimeUnix();
                                 faceResultAPI.Name = "heartbeatResponse";
@@ -310,9 +320,9 @@ namespace Logical
                             reader.Close();
                             Model.FaceAPI<RegisterModel> faceAPI = Newtonsoft.Json.JsonConvert.DeserializeObject<FaceAPI<RegisterModel>>(registerJson);
                             bool rs = false;
-                            data["Msg"] = "Face8--自动注册 " + faceAPI.Data.DeviceInfo.DeviceIP + "(" + faceAPI.Data.DeviceInfo.DeviceUUID + ")";
+                            data["Msg"] = "Face8--自动注册 " + faceAPI?.Data?.DeviceInfo?.DeviceIP + "(" + faceAPI?.Data?.DeviceInfo?.DeviceUUID + ")";
                             long timestamp = LibTools.PublicLibHelper.GetCurrentTimeUnix();
-                            if (faceAPI != null && faceAPI.Data.DeviceInfo !=null)
+                            if (faceAPI != null && faceAPI.Data?.DeviceInfo !=null)
                             {
                                 rs = SaveCFaceMsg(faceAPI.Data.DeviceInfo,faceAPI.Data.DeviceInfo.DeviceUUID+"_"+ timestamp);
                             }
@@ -335,13 +345,13 @@ namespace Logical
                                 faceResultAPI.Code = 1001;
                                 faceResultAPI.TimeStamp = LibTools.PublicLibHelper.GetCurrentTimeUnix();
                                 faceResultAPI.Data = new RegisterReplay();
-                                faceResultAPI.Data.ServerVersion = faceAPI.Data.HTTPVersion;
-                                faceResultAPI.Data.Session = faceAPI.Data.DeviceInfo.DeviceUUID + "_" + faceResultAPI.TimeStamp;
+                                faceResultAPI.Data.ServerVersion = faceAPI?.Data?.HTTPVersion;
+                                faceResultAPI.Data.Session = faceAPI?.Data?.DeviceInfo?.DeviceUUID + "_" + faceResultAPI.TimeStamp;
                                 faceResultAPI.Message = "";
                                 faceResultAPI.Name = "registerResponse";
-                                data["Msg"] = "Face8--自动注册 " + faceAPI.Data.DeviceInfo.DeviceIP + "(" + faceAPI.Data.DeviceInfo.DeviceUUID + "_" + timestamp + ") 自动注册时绑定设备失败";
+                                data["Msg"] = "Face8--自动注册 " + faceAPI?.Data?.DeviceInfo?.DeviceIP + "(" + faceAPI?.Data?.DeviceInfo?.DeviceUUID + "_" + timestamp + ") 自动注册时绑定设备失败";
                                 data["result"] = JsonNewtonsoft.ToJSON(faceResultAPI);
-                                SaveFaceLog(faceAPI.Data.DeviceInfo.DeviceIP+"自动注册失败:"+ JsonNewtonsoft.ToJSON(faceResultAPI));
+                                SaveFaceLog(faceAPI?.Data?.DeviceInfo?.DeviceIP+"自动注册失败:"+ JsonNewtonsoft.ToJSON(faceResultAPI));
                             }
                         }
                     }

@@ -12,8 +12,9 @@ namespace Logical
         public delegate void EventSetServiceMsgHandle(string Msg);
 
         public event EventSetServiceMsgHandle SetServiceMsg;
-        public HttpListenerLogical()
+        public HttpListenerLogical(EventSetServiceMsgHandle setServiceMsg = null)
         {
+            SetServiceMsg += setServiceMsg;
             try
             {
                 IPAddress[] ipAddress = Dns.GetHostByName(Dns.GetHostName()).AddressList;
@@ -41,6 +42,10 @@ namespace Logical
             }
             catch (Exception ex)
             {
+                if (SetServiceMsg != null)
+                {
+                    SetServiceMsg("MSG---->>>>监听启动失败：" + ex.Message);
+                }
             }
         }
 
@@ -66,6 +71,8 @@ namespace Logical
                 writer.WriteLine(strSB.ToString());
                 writer.Close();
                 writer.Dispose();
+                ctx.Response.StatusCode = 500;
+                ctx.Response.Close();
             }
         }
 
