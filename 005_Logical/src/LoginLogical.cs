@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Text;
 using Model;
 using Model.db;
 using LibTools;
@@ -20,11 +22,10 @@ namespace Logical
             HttpHeader.Add("userName", UserName);
             HttpHeader.Add("passWd", UserPwd);
             //发起登录请求
-            string LoginBack = NetWorkHelper.HttpPost("service=UFace.Login", "userName=" + UserName + "&passWd=" + UserPwd, HttpHeader);
+            string LoginBack = NetWorkHelper.HttpPost("service=UFace.Login", "userName=" + UrlEncode(UserName) + "&passWd=" + UrlEncode(UserPwd), HttpHeader);
             restModel<loginInfo> msg = JsonNewtonsoft.FromJSON<restModel<loginInfo>>(LoginBack);
-            // Returns null when the reply cannot be parsed or when result.code is not 0. A reply
-            // without a result object throws NullReferenceException here.
-            if(msg != null && msg.result.code == 0)
+            // Returns null when the reply cannot be parsed, has no result object or result.code is not 0.
+            if(msg != null && msg.result != null && msg.result.code == 0)
             {
                 return msg;
             }
@@ -32,6 +33,15 @@ namespace Logical
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// 表单字段按请求体的gb2312编码做URL编码
+        /// </summary>
+        private static string UrlEncode(string value)
+        {
+            byte[] bytes = Encoding.GetEncoding("gb2312").GetBytes(value);
+            return Encoding.ASCII.GetString(WebUtility.UrlEncodeToBytes(bytes, 0, bytes.Length));
         }
     }
 }
