@@ -41,8 +41,7 @@ namespace FaceService
             EquipmentMessageLogical.GetSyncData(xiaoqu.xqId);
             //二维码梯控服务和人脸机回调监听
             MyService.Star();
-            HttpListenerLogical listener = new HttpListenerLogical();
-            listener.SetServiceMsg += Console.WriteLine;
+            new HttpListenerLogical(Console.WriteLine);
 
             //定时巡检
             int interval = Convert.ToInt32(ConfigurationManager.AppSettings["TimerInterval"]);

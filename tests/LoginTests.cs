@@ -19,6 +19,7 @@ namespace Tests
             Assert.Single(list);
             Assert.Null(list[0].XqPwd);
             Assert.Null(LoginLogical.LoginApi("admin", "wrong"));
+            Assert.NotNull(LoginLogical.LoginApi("operator", "p&ss+w=rd"));
         }
     }
 }

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
 using Model;
 using Newtonsoft.Json;
 
@@ -23,7 +24,7 @@ namespace CloudApi
 
     class Data
     {
-        public Account account;
+        public List<Account> accounts;
         public loginInfo community;                 // cardPwd: AES-128-ECB/PKCS7 base64 of the card password
         public List<ElevatorMessageAPI> units;
         public List<UserMessageAPI> users;
@@ -75,12 +76,13 @@ namespace CloudApi
             }
             string service = req.QueryString["service"];
             string body = new StreamReader(req.InputStream, Encoding.GetEncoding("gb2312")).ReadToEnd();
-            // The program concatenates the fields without URL-encoding them, so split them the same way.
+            // Names and values are URL-decoded (gb2312) as a form server does; most fields come unencoded.
             var form = new Dictionary<string, string>();
+            Func<string, string> decode = s => HttpUtility.UrlDecode(s, Encoding.GetEncoding("gb2312"));
             foreach (string pair in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int i = pair.IndexOf('=');
-                form[i < 0 ? pair : pair.Substring(0, i)] = i < 0 ? "" : pair.Substring(i + 1);
+                form[decode(i < 0 ? pair : pair.Substring(0, i))] = i < 0 ? "" : decode(pair.Substring(i + 1));
             }
             string token = Get(form, "token"), timestamp = Get(form, "timestamp");
             form.Remove("token");
@@ -101,7 +103,7 @@ namespace CloudApi
             switch (service)
             {
                 case "UFace.Login":
-                    if (Get(form, "userName") == data.account.userName && Get(form, "passWd") == data.account.passWd)
+                    if (data.accounts.Any(a => Get(form, "userName") == a.userName && Get(form, "passWd") == a.passWd))
                         Reply(ctx, "200", 0, data.community, "ok");
                     else
                         Reply(ctx, "200", 1, null, "wrong user name or password");
