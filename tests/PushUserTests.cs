@@ -211,6 +211,11 @@ namespace Tests
                 Assert.True(heard.Got("personId=7441 time=2031-06-30 00:00:00"));
             }
             Assert.Equal("2031-06-30 00:00:00", Residents.Face8Person("7441").EndTime);
+
+            // A stored resident not yet on the terminals is added with its floor code.
+            UserMessageLogical.InsertUserMsg(Residents.Resident(7442));
+            UserMessageLogical.SetUserPermissions(new List<UserMessage> { Residents.Resident(7442, date: "2031-06-30 00:00:00") });
+            Assert.Equal("01000F060000000000000008", Residents.Person(Residents.Face3, "7442").lcqx);
         }
 
         [Fact]

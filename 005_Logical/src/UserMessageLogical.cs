@@ -2503,7 +2503,8 @@ namespace Logical
                         else //用户不存在直接新建用户信息
                         {
 
-                            string tLcqx = CommandLcqx.GetCommand(unit.Control, unit.DtType, user.Lcqx, user.Call_Method);
+                            // user.Lcqx already holds the floor command, built above with the photo.
+                            string tLcqx = user.Lcqx;
                             DataFace.Model.ResultInfo<DataFace.Model.Person> UResult = InitEquipmentLogical.AddUser(tequipment.IPAddress, xiaoqu.XqPwd
                                     , item.UserId.ToString(), tLcqx.ToUpper(), user.True_Name);
                             if (UResult != null && UResult.success)
