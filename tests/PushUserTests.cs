@@ -32,6 +32,11 @@ namespace Tests
             EquipmentMessageLogical.UpdateEquipmentMacCode(ProgramFixture.Key4.ToLower(), ProgramFixture.Key4 + "_1", Equipment(Face8).Id);
         }
 
+        /// <summary>
+        /// Adds the second unit's terminal to the first unit, listed after its Face8 terminal.
+        /// </summary>
+        public static void ThirdTerminal() => Db.Exec("update EquipmentMessage set DtId=1 where IPAddress='" + Unit2 + "'");
+
         public static EquipmentMessage Equipment(string ip) => EquipmentMessageLogical.GetEquipment(ip, ip == Face8 ? 2 : 1);
 
         public static UserMessage Resident(int id, int dtid = 1, string lcqx = "2,3", string date = "2030-01-01 00:00:00") => new UserMessage

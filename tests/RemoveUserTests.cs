@@ -43,12 +43,15 @@ namespace Tests
             Residents.Online(fx);
             Push(Residents.Resident(7602));
             Db.Exec("update EquipmentMessage set OnlineStatus='0' where IPAddress='" + Residents.Face8 + "'");
+            Residents.ThirdTerminal();
             UserMessageLogical.DeleteUser(new List<UserMessage> { Residents.Row(7602) });
 
             Assert.Null(Residents.Person(Residents.Face3, "7602"));
             Assert.Equal(1, Residents.Row(7602).State);
             Assert.Contains(UserMessageLogical.GetDeleteUsers(), u => u.UserId == 7602);
             Assert.DoesNotContain(UserMessageLogical.GetUsers(1001, 1), u => u.UserId == 7602);
+            Assert.True(UserMessageLogical.CheckDeleteUser());
+            Assert.Equal(1, Residents.Row(7602).State);
 
             Residents.Online(fx);
             Assert.True(UserMessageLogical.CheckDeleteUser());
@@ -61,6 +64,12 @@ namespace Tests
         {
             Residents.Online(fx);
             var visitor = Visitor("2030-01-01 00:00:00");
+            Db.Exec("update EquipmentMessage set OnlineStatus='0' where IPAddress='" + Residents.Face8 + "'");
+            Residents.ThirdTerminal();
+            UserMessageLogical.DeleteLocalUser(visitor.Id);
+            Assert.NotNull(UserMessageLogical.GetUser(visitor.Id));
+
+            Residents.Online(fx);
             UserMessageLogical.DeleteLocalUser(visitor.Id);
 
             Assert.Null(Residents.Person(Residents.Face3, visitor.VisiterGuid));

@@ -1913,8 +1913,7 @@ namespace Logical
                 // Status 0 fetches the terminals of the unit regardless of online state. The Face8
                 // branch then checks OnlineStatus itself.
                 List<EquipmentMessage> equipments = EquipmentMessageLogical.GetEquipments(models.First().DtId.ToString(), 0);
-                // IsDelete is reassigned for each terminal. A Face3 success sets it back to true,
-                // so its final value follows the last terminal that set it.
+                // A failure on any terminal clears IsDelete, and no later terminal sets it back.
                 bool IsDelete = true;//是否删除服务器数据
                 foreach (var item in equipments)
                 {
@@ -1955,11 +1954,7 @@ namespace Logical
                             // string.
                             DataFace.Model.ResultInfo<DataFace.Model.DeletePicResult> NResult = DataFace.FaceHelper.DeletePerson(item.IPAddress, xiaoqu.XqPwd, string.Join(",", models.Select(m => m.UserId).ToArray()));
                             // A null result from the Face3 delete counts as success.
-                            if (NResult == null || NResult.success)
-                            {
-                                IsDelete = true;
-                            }
-                            else
+                            if (NResult != null && !NResult.success)
                             {
                                 IsDelete = false;
                             }
@@ -2036,11 +2031,7 @@ namespace Logical
                             // A positive UserId is used as the device person id. Visitors without
                             // one use their VisiterGuid.
                             DataFace.Model.ResultInfo<DataFace.Model.DeletePicResult> NResult = DataFace.FaceHelper.DeletePerson(item.IPAddress, xiaoqu.XqPwd, models.UserId>0?models.UserId.ToString():models.VisiterGuid);
-                            if (NResult == null || NResult.success)
-                            {
-                                IsDelete = true;
-                            }
-                            else
+                            if (NResult != null && !NResult.success)
                             {
                                 IsDelete = false;
                             }
@@ -2824,10 +2815,6 @@ namespace Logical
                                             IsDelete = false;
                                         }
                                     }
-                                    else
-                                    {
-                                        IsDelete = true;
-                                    }
 
                                 }
                                 catch
@@ -2845,11 +2832,7 @@ namespace Logical
                             try
                             {
                                 DataFace.Model.ResultInfo<DataFace.Model.DeletePicResult> NResult = DataFace.FaceHelper.DeletePerson(item1.IPAddress, xiaoqu.XqPwd, item.UserId.ToString());
-                                if (NResult == null || NResult.success)
-                                {
-                                    IsDelete = true;
-                                }
-                                else
+                                if (NResult != null && !NResult.success)
                                 {
                                     IsDelete = false;
                                 }
