@@ -727,9 +727,9 @@ namespace Logical
                                             // An empty face id on the first returned face means
                                             // the photo is set as new. Otherwise the existing face
                                             // is replaced.
-                                            if (string.IsNullOrEmpty(CheckResult.data.FirstOrDefault().faceId))
+                                            if (string.IsNullOrEmpty(CheckResult.data.FirstOrDefault()?.faceId))
                                             {
-                                                PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString(), CheckResult.data.FirstOrDefault().faceId, item.FaceUrl);
+                                                PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString(), CheckResult.data.FirstOrDefault()?.faceId, item.FaceUrl);
                                             }
                                             else
                                             {
@@ -955,9 +955,9 @@ namespace Logical
                                 if (CheckResult != null && CheckResult.success)
                                 {
                                     DataFace.Model.ResultInfo<string> PicResult = new DataFace.Model.ResultInfo<string>();
-                                    if (string.IsNullOrEmpty(CheckResult.data.FirstOrDefault().faceId))
+                                    if (string.IsNullOrEmpty(CheckResult.data.FirstOrDefault()?.faceId))
                                     {
-                                        PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString(), CheckResult.data.FirstOrDefault().faceId, item.FaceUrl);
+                                        PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString(), CheckResult.data.FirstOrDefault()?.faceId, item.FaceUrl);
                                     }
                                     else
                                     {
@@ -1209,9 +1209,9 @@ namespace Logical
                                             // A missing face id means the photo is set as new.
                                             // Otherwise the face already on the terminal is
                                             // replaced.
-                                            if (CheckResult.data == null || string.IsNullOrEmpty(CheckResult.data.FirstOrDefault().faceId))
+                                            if (CheckResult.data == null || string.IsNullOrEmpty(CheckResult.data.FirstOrDefault()?.faceId))
                                             {
-                                                PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, user.UserId.ToString(), CheckResult.data.FirstOrDefault().faceId, user.FaceUrl);
+                                                PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, user.UserId.ToString(), CheckResult.data.FirstOrDefault()?.faceId, user.FaceUrl);
                                             }
                                             else
                                             {
@@ -1351,7 +1351,7 @@ namespace Logical
                                             if (CheckResult != null && CheckResult.success)
                                             {
                                                 DataFace.Model.ResultInfo<string> PicResult = new DataFace.Model.ResultInfo<string>();
-                                                if ( CheckResult.data == null || string.IsNullOrEmpty(CheckResult.data.FirstOrDefault().faceId))
+                                                if ( CheckResult.data == null || string.IsNullOrEmpty(CheckResult.data.FirstOrDefault()?.faceId))
                                                 {
                                                     PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, user.VisiterGuid.ToString(), FaceId.FaceID, user.FaceUrl);
                                                 }
@@ -1430,7 +1430,7 @@ namespace Logical
                                             if (CheckResult_Face != null && CheckResult_Face.success)//如果人脸信息存在那么更新
                                             {
                                                 DataFace.Model.ResultInfo<string> PicResult = new DataFace.Model.ResultInfo<string>();
-                                                if ( CheckResult_Face.data == null || string.IsNullOrEmpty(CheckResult_Face.data.FirstOrDefault().faceId))
+                                                if ( CheckResult_Face.data == null || string.IsNullOrEmpty(CheckResult_Face.data.FirstOrDefault()?.faceId))
                                                 {
                                                     PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, user.VisiterGuid.ToString(), FaceId.FaceID, user.FaceUrl);
                                                 }
@@ -1555,7 +1555,7 @@ namespace Logical
                                                     if (CheckResult_Face != null && CheckResult_Face.success)
                                                     {
                                                         DataFace.Model.ResultInfo<string> PicResult = new DataFace.Model.ResultInfo<string>();
-                                                        if (CheckResult_Face == null|| string.IsNullOrEmpty(CheckResult_Face.data.FirstOrDefault().faceId))
+                                                        if (CheckResult_Face == null|| string.IsNullOrEmpty(CheckResult_Face.data.FirstOrDefault()?.faceId))
                                                         {
                                                             PicResult = DataFace.FaceHelper.SetPic(tequipment.IPAddress, xiaoqu.XqPwd, user.VisiterGuid.ToString(), FaceId.FaceID, user.FaceUrl);
                                                         }
@@ -2448,7 +2448,7 @@ namespace Logical
                             DataFace.Model.ResultInfo<string> passResult = DataFace.FaceHelper.Setpermissions(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString(), item.ActiveDate.ToString());
                             //判断人脸是否写入成功
                             DataFace.Model.ResultInfo<List<DataFace.Model.FaceInfo>> CheckResult = DataFace.FaceHelper.FindFace(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString());
-                            if (CheckResult != null && CheckResult.success && CheckResult.data != null)//如果人脸信息存在那么更新
+                            if (CheckResult != null && CheckResult.success && CheckResult.data != null && CheckResult.data.Count > 0)//如果人脸信息存在那么更新
                             {
                                 DataFace.Model.ResultInfo<string> PicResult = DataFace.FaceHelper.UpdatePic(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString(), CheckResult.data.FirstOrDefault().faceId, user.FaceUrl);
                                 if (PicResult != null && PicResult.success)
@@ -2504,7 +2504,7 @@ namespace Logical
 
                                 //判断人脸是否写入成功
                                 DataFace.Model.ResultInfo<List<DataFace.Model.FaceInfo>> CheckResult = DataFace.FaceHelper.FindFace(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString());
-                                if (CheckResult != null && CheckResult.success && CheckResult.data != null)//如果人脸信息存在那么更新
+                                if (CheckResult != null && CheckResult.success && CheckResult.data != null && CheckResult.data.Count > 0)//如果人脸信息存在那么更新
                                 {
                                     DataFace.Model.ResultInfo<string> PicResult = DataFace.FaceHelper.UpdatePic(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString(), CheckResult.data.FirstOrDefault().faceId, user.FaceUrl);
                                     if (PicResult != null && PicResult.success)
