@@ -787,7 +787,7 @@ namespace Logical
                                         EquipmentSyncMessageLogical.UserSyncRecord(tequipment.Id.ToString(), !string.IsNullOrEmpty(user.VisiterGuid) ? user.VisiterGuid : user.UserId.ToString(), FaceEnum.UserSyncStatusEnum.通行权限写入成功);
                                        
                                     }
-                                    else if (passResult.msg.Contains("重复设置"))
+                                    else if (passResult != null && passResult.msg.Contains("重复设置"))
                                     {
                                         passResult = DataFace.FaceHelper.UpdatePermissions(tequipment.IPAddress, xiaoqu.XqPwd,
                                             !string.IsNullOrEmpty(user.VisiterGuid) ? user.VisiterGuid : user.UserId.ToString(), user.ActiveDate.ToString());
@@ -1048,6 +1048,7 @@ namespace Logical
                         if (img != null)
                         {
                             string userimg = ImageDownload.ImgToBase64String(img);
+                            img.Dispose();
                             OptionRecord("人脸下发---->设置下发用户[" + item.True_Name + "]人脸照片" + models.IP);
                             // An empty face id makes SetPic add a new face.
                             DataFace.Model.ResultInfo<string> result_CheckUser = DataFace.FaceHelper.SetPic(models.IP, models.Pwd, !string.IsNullOrEmpty(item.VisiterGuid) ? item.VisiterGuid : item.UserId.ToString(), "", userimg);
