@@ -196,12 +196,18 @@ namespace Logical
                 int num = 1;
                 // Paging starts at page 1, which was already fetched above. Every resident of a
                 // fetched page adds to i, stored or not, and the page number advances after each
-                // page. The loop runs until i reaches the platform's total.
+                // page. The loop runs until i reaches the platform's total, or a later page fails
+                // or comes back empty.
                 do
                 {
                     if (num > 1)
                     {
                         userApi = GetUserApi(xiaoqu_id.ToString(), num.ToString());
+                        //失败或空页结束下载,如同步时一样
+                        if (userApi == null || userApi.list.Count == 0)
+                        {
+                            break;
+                        }
                     }
                     List<UserMessage> users = new List<UserMessage>();
                     foreach (var item in userApi.list)
