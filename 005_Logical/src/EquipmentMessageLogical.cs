@@ -722,9 +722,9 @@ namespace Logical
                 // An existing row is reused, keeping its Id-independent fields, only when its
                 // DtMacID is greater than 0. The matched row is removed from ListEquipment either
                 // way, so what remains in that list are the devices that are no longer wanted.
+                ListEquipment.Remove(db);
                 if (db != null&&db.DtMacID>0)
                 {
-                    ListEquipment.Remove(db);
                     db.DtMacID = item.DtMacID;
                     db.MacCode = item.MacCode;
                     db.UserName = item.UserName;
@@ -733,7 +733,6 @@ namespace Logical
                 }
                 else
                 {
-                    ListEquipment.Remove(db);
                     CopyListEquipment.Add(item);
                 }
             }
