@@ -163,10 +163,7 @@ namespace DataPaper
             }
         }
 
-        /// <summary>
-        /// The designer wires this to the Pic_PrePage click.
-        /// </summary>
-        private void pictureBox1_Click(object sender, EventArgs e)
+        private void Pic_PrePage_Click(object sender, EventArgs e)
         {
             if (Pic_PrePage.Image == Resources.shangyiyebky)
             {

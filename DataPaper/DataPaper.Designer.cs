@@ -172,7 +172,7 @@ namespace DataPaper
             this.Pic_PrePage.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.Pic_PrePage.TabIndex = 18;
             this.Pic_PrePage.TabStop = false;
-            this.Pic_PrePage.Click += new System.EventHandler(this.pictureBox1_Click);
+            this.Pic_PrePage.Click += new System.EventHandler(this.Pic_PrePage_Click);
             // 
             // FirstPage
             // 
