@@ -48,7 +48,7 @@ namespace Logical
 
         public static void UpdateUserFaceID(string userid, string faceid, string EquipmentID)
         {
-            string strSql = " Update EquipmentSyncMessage  set FaceID=@FaceID where UserId=@UserID and EquipmentId=@EquipmentID and SyncStatus=" + (int)UserSyncStatusEnum.已上传;
+            string strSql = " Update EquipmentSyncMessage  set FaceID=@FaceID where UserId=@UserID and EquipmentId=@EquipmentID and SyncStatus=" + (int)UserSyncStatusEnum.人脸写入成功;
             SqlConfig sqlCfg = new SqlConfig();
             sqlCfg.UpdateSql(strSql, new { FaceID = faceid, UserID = userid, EquipmentID = EquipmentID });
         }

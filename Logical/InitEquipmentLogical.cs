@@ -85,9 +85,9 @@ namespace Logical
             {
                 // Only these three model codes count as having Wi-Fi; any other code returns
                 // false.
-                case "00F2":
-                case "00F4":
-                case "00F0":
+                case WifiModelCodeEnum.Uface_M5201_ID_W:
+                case WifiModelCodeEnum.Uface_M5201_IR_W:
+                case WifiModelCodeEnum.Uface_M5201_W:
                     WifiOk = true;
                     break;
                 default:

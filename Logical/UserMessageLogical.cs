@@ -1337,11 +1337,11 @@ namespace Logical
                                 }
                                 else
                                 {
-                                    List<EquipmentSyncMessage> syncstates = EquipmentSyncMessageLogical.GetSyncList(tequipment.Id.ToString(), user.VisiterGuid.ToString(), FaceEnum.UserSyncStatusEnum.未同步);//获取同步信息
+                                    List<EquipmentSyncMessage> syncstates = EquipmentSyncMessageLogical.GetSyncList(tequipment.Id.ToString(), user.VisiterGuid.ToString(), FaceEnum.UserSyncStatusEnum.未知);//获取同步信息
                                     // Looks for a sync record with status 2 that already holds a
                                     // face id. When none exists, an empty record is used instead,
                                     // so FaceId is never null below.
-                                    EquipmentSyncMessage FaceId = syncstates.Where(m => m.SyncStatus == 2 && !string.IsNullOrEmpty(m.FaceID)).ToList().FirstOrDefault();//判断人脸id是否已经存在
+                                    EquipmentSyncMessage FaceId = syncstates.Where(m => m.SyncStatus == (int)FaceEnum.UserSyncStatusEnum.人脸写入成功 && !string.IsNullOrEmpty(m.FaceID)).ToList().FirstOrDefault();//判断人脸id是否已经存在
                                     if (FaceId == null)
                                     {
                                         FaceId = new EquipmentSyncMessage();
@@ -1908,7 +1908,7 @@ namespace Logical
                     // CheckDeleteUser.
                     UpdateUserState(item);
                     OptionRecord("用户信息下发-----> 删除同步记录");
-                    List<EquipmentSyncMessage> syncs = EquipmentSyncMessageLogical.GetSyncList("", item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.未同步);
+                    List<EquipmentSyncMessage> syncs = EquipmentSyncMessageLogical.GetSyncList("", item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.未知);
                     if (syncs != null && syncs.Count > 0)
                     {
                         EquipmentSyncMessageLogical.DeleteSyncMessage(item.UserId.ToString());
@@ -2064,7 +2064,7 @@ namespace Logical
 
                 };
                 //如果存在相关同步数据则删除
-                List<EquipmentSyncMessage> syncs = EquipmentSyncMessageLogical.GetSyncList("", models.UserId>0?models.UserId.ToString():models.VisiterGuid, FaceEnum.UserSyncStatusEnum.未同步);
+                List<EquipmentSyncMessage> syncs = EquipmentSyncMessageLogical.GetSyncList("", models.UserId>0?models.UserId.ToString():models.VisiterGuid, FaceEnum.UserSyncStatusEnum.未知);
                 if (syncs != null && syncs.Count > 0)
                 {
                     EquipmentSyncMessageLogical.DeleteSyncMessage(models.UserId > 0 ? models.UserId.ToString() : models.VisiterGuid);
@@ -2247,8 +2247,8 @@ namespace Logical
 
                                 if (ResultUser.msg.Contains("personId已经添加"))
                                 {
-                                    List<EquipmentSyncMessage> syncstates = EquipmentSyncMessageLogical.GetSyncList(tequipment.Id.ToString(), item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.未同步);//获取同步信息
-                                    EquipmentSyncMessage FaceId = syncstates.Where(m => m.SyncStatus == 2 && !string.IsNullOrEmpty(m.FaceID)).ToList().FirstOrDefault();//判断人脸id是否已经存在
+                                    List<EquipmentSyncMessage> syncstates = EquipmentSyncMessageLogical.GetSyncList(tequipment.Id.ToString(), item.UserId.ToString(), FaceEnum.UserSyncStatusEnum.未知);//获取同步信息
+                                    EquipmentSyncMessage FaceId = syncstates.Where(m => m.SyncStatus == (int)FaceEnum.UserSyncStatusEnum.人脸写入成功 && !string.IsNullOrEmpty(m.FaceID)).ToList().FirstOrDefault();//判断人脸id是否已经存在
                                     if (FaceId == null)
                                     {
                                         FaceId = new EquipmentSyncMessage();
@@ -3091,7 +3091,7 @@ namespace Logical
                             UserMessageLogical.DeleteUserMsg(item1.VisiterGuid);
                         }
                         // A positive UserId is the sync key. Otherwise the VisiterGuid is.
-                        List<EquipmentSyncMessage> syncs = EquipmentSyncMessageLogical.GetSyncList("", item1.UserId>0?item1.UserId.ToString():item1.VisiterGuid, FaceEnum.UserSyncStatusEnum.未同步);
+                        List<EquipmentSyncMessage> syncs = EquipmentSyncMessageLogical.GetSyncList("", item1.UserId>0?item1.UserId.ToString():item1.VisiterGuid, FaceEnum.UserSyncStatusEnum.未知);
                         if (syncs != null && syncs.Count > 0)
                         {
                             EquipmentSyncMessageLogical.DeleteSyncMessage(item1.UserId > 0 ? item1.UserId.ToString() : item1.VisiterGuid);
