@@ -176,7 +176,7 @@ namespace LibTools
                 int startY = 0;//开始截取的Y坐标
                 double lessen_ratio = 1; //缩小比例 
 
-                lessen_ratio = ((double)iWidth / (double)iHeight) * ((double)srcImage.Height / (double)srcImage.Width);
+                lessen_ratio = ((double)iWidth / iHeight) * ((double)srcImage.Height / srcImage.Width);
                 if (lessen_ratio > 1)
                 {
                     w = int.Parse(Math.Round((srcImage.Width / lessen_ratio)).ToString());
@@ -187,11 +187,11 @@ namespace LibTools
                 }
                 if (!(w == srcImage.Width))//如果按设置的宽度截取，以高度进行缩小，则开始截取的Y座标=0
                 {
-                    startX = Math.Abs(int.Parse(Math.Round(((double)srcImage.Width - (double)w) / 2).ToString()));
+                    startX = Math.Abs(int.Parse(Math.Round(((double)srcImage.Width - w) / 2).ToString()));
                 }
                 else if (h != srcImage.Height)//如果按设置的高度截取，以宽度进行缩小，则开始截取的X座标=0
                 {
-                    startY = Math.Abs(int.Parse(Math.Round(((double)srcImage.Height - (double)h) / 2).ToString()));
+                    startY = Math.Abs(int.Parse(Math.Round(((double)srcImage.Height - h) / 2).ToString()));
                 }
 
                 Bitmap cutImg = CutImage(srcImage, startX, startY, w, h);//传原图截图 得到的bitmap是截出来的区域

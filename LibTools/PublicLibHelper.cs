@@ -151,7 +151,7 @@ namespace LibTools
             string str = "";
             for (int i = 0; i < MsgBuffer.Length; i++)
             {
-                str = str + ((byte)MsgBuffer[i]).ToString("X2").ToUpper() + " ";
+                str = str + MsgBuffer[i].ToString("X2").ToUpper() + " ";
             }
             return str;
         }

@@ -431,7 +431,7 @@ namespace Logical
 
                                         //接受二维码乘梯命令
                                         AccessRecords accessRecord = new AccessRecords();
-                                        accessRecord.id = Convert.ToInt32(hexIndexes.ToString());
+                                        accessRecord.id = hexIndexes;
                                         accessRecord.ltype = 1;
                                         accessRecord.mac = strMac;
                                         if (devise.First().ltype == "1")
