@@ -289,9 +289,7 @@ namespace LibTools
                 response.GetResponseStream().CopyTo(ms);
                 response.Close();
                 ms.Position = 0;
-                System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
-            
-                return img;
+                return System.Drawing.Image.FromStream(ms);
             }
             else
             {
@@ -309,10 +307,8 @@ namespace LibTools
         /// <param name="bmp"></param>
         public static string ImgToBase64String(System.Drawing.Image bmp) //使用 Base64 編碼將資料編碼為字串
         {
-            string strbaser64 = string.Empty;
             byte[] arr = convertByte(bmp);
-            strbaser64 = Convert.ToBase64String(arr); //預設採用 Base64FormattingOptions.None。
-            return strbaser64;
+            return Convert.ToBase64String(arr); //預設採用 Base64FormattingOptions.None。
         }
         private static byte[] convertByte(System.Drawing.Image img)
         {

@@ -17,9 +17,7 @@ namespace LibTools
             timeConverter.DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
             setting.Converters.Add(timeConverter);
             setting.NullValueHandling = NullValueHandling.Ignore;
-            string json = JsonConvert.SerializeObject(o, setting);
-
-            return json;
+            return JsonConvert.SerializeObject(o, setting);
         }
         #endregion
         #region JSON反序列化

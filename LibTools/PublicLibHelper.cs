@@ -16,8 +16,7 @@ namespace LibTools
         public static long GetCurrentTimeUnix()
         {
             TimeSpan cha = (DateTime.Now - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)));
-            long t = (long)cha.TotalSeconds;
-            return t;
+            return (long)cha.TotalSeconds;
         }
 
 
@@ -63,9 +62,7 @@ namespace LibTools
                 Stringbuilder.Append(paramsMap[key]);
             }
 
-            string result = Stringbuilder.ToString();
-
-            return result;
+            return Stringbuilder.ToString();
         }
         /// <summary>
         /// 解码\uxxxx的字符串为unicode编码
@@ -93,8 +90,7 @@ namespace LibTools
             }
 
             string Str = sum.ToString("X4");//转化成16进制字符串，并补齐4位数
-            int Sum16 = Convert.ToInt16(Str.Substring(2, 2), 16);
-            return Sum16;
+            return Convert.ToInt16(Str.Substring(2, 2), 16);
         }
 
         /// <summary>

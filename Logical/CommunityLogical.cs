@@ -23,17 +23,13 @@ namespace Logical
         /// <returns></returns>
         public static Model.db.CommunityMessage GetCommunity(int Xiaoqu_id)
         {
-            Model.db.CommunityMessage cm = new Model.db.CommunityMessage();
-       
             // The id is an int, so building the string by concatenation can only put digits and a
             // minus sign into the SQL.
             string sql = " select * from CommunityMessage where XqId=" + Xiaoqu_id;
            
             SqlConfig sf = new SqlConfig();
-            cm = sf.GetInfo<Model.db.CommunityMessage>(sql);
+            Model.db.CommunityMessage cm = sf.GetInfo<Model.db.CommunityMessage>(sql);
 
-            // If no row matches, GetInfo's result is returned unchanged and the new
-            // CommunityMessage built above is discarded.
             if (cm != null)
             {
                 // The stored password is AES-encrypted. After decryption every space is removed,
@@ -56,8 +52,7 @@ namespace Logical
             string sql = " select XqId,XqName,isNew,isUFace,Isenables,Isqrcode,LogoUrl from CommunityMessage ";
 
             SqlConfig sf = new SqlConfig();
-            List<Model.db.CommunityMessage> list = sf.GetInfoList<Model.db.CommunityMessage>(sql);
-            return list;
+            return sf.GetInfoList<Model.db.CommunityMessage>(sql);
 
         }
 
@@ -122,9 +117,7 @@ namespace Logical
             string sql = "  Delete from  CommunityMessage ";
        
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -136,9 +129,7 @@ namespace Logical
             string sql = "  Delete from  accessrecords ";
         
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -150,9 +141,7 @@ namespace Logical
             string sql = "  Delete from  device ";
   
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -164,9 +153,7 @@ namespace Logical
             string sql = "  Delete from  EquipmentMessage ";
        
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -178,9 +165,7 @@ namespace Logical
             string sql = "  Delete from  EquipmentSyncMessage ";
         
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -192,9 +177,7 @@ namespace Logical
             string sql = "  Delete from  OptionMessage ";
          
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -206,9 +189,7 @@ namespace Logical
             string sql = "  Delete from  qrcoderecords ";
          
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -220,9 +201,7 @@ namespace Logical
             string sql = "  Delete from  RecordMessage ";
        
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
         /// <summary>
@@ -234,9 +213,7 @@ namespace Logical
             string sql = "  Delete from  UnitMessage ";
           
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
 
@@ -249,9 +226,7 @@ namespace Logical
             string sql = "  Delete from  UserMessage ";
     
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql);
-
-            return result;
+            return sf.UpdateSql(sql);
         }
 
 

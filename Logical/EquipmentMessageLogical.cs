@@ -332,7 +332,7 @@ namespace Logical
                                     list.Add(Face);
                                 }
                             }
-                           bool result2 =  InsertEquipmentMsgBatch(list);
+                           InsertEquipmentMsgBatch(list);
                         }
                     }
                 }
@@ -546,8 +546,7 @@ namespace Logical
             // excluded.
             string SqlStr = " select * from EquipmentMessage where IPAddress<>'' and  (DtId=@dtid or DtId=0)" + (isOnline>0 ? (isOnline==1?" and OnlineStatus=1":" and OnlineStatus=0") :"");
             SqlDBHelper.SqlConfig config = new SqlDBHelper.SqlConfig();
-            List<Model.db.EquipmentMessage> data = config.GetInfoList<Model.db.EquipmentMessage>(SqlStr, new { dtid });
-            return data;
+            return config.GetInfoList<Model.db.EquipmentMessage>(SqlStr, new { dtid });
         }
         /// <summary>
         /// 根据设备MAC信息获取设备信息
@@ -557,8 +556,7 @@ namespace Logical
         {
             string SqlStr = " select * from EquipmentMessage where MacCode=@MacCode ";
             SqlDBHelper.SqlConfig config = new SqlDBHelper.SqlConfig();
-            Model.db.EquipmentMessage data = config.GetInfo<Model.db.EquipmentMessage>(SqlStr, new { MacCode });
-            return data;
+            return config.GetInfo<Model.db.EquipmentMessage>(SqlStr, new { MacCode });
         }
         /// <summary>
         /// 根据设备ID获取设备信息
@@ -571,8 +569,7 @@ namespace Logical
             // number.
             string SqlStr = " select * from EquipmentMessage where id='" + Equipmentid + "' ";
             SqlDBHelper.SqlConfig config = new SqlDBHelper.SqlConfig();
-            Model.db.EquipmentMessage data = config.GetInfo<Model.db.EquipmentMessage>(SqlStr);
-            return data;
+            return config.GetInfo<Model.db.EquipmentMessage>(SqlStr);
         }
         /// <summary>
         /// 根据设备IP获取设备信息
@@ -584,8 +581,7 @@ namespace Logical
         {
             string SqlStr = " select * from EquipmentMessage where IPAddress=@IPAddress and EquipmentType=" + EquipmentType;
             SqlDBHelper.SqlConfig config = new SqlDBHelper.SqlConfig();
-            Model.db.EquipmentMessage data = config.GetInfo<Model.db.EquipmentMessage>(SqlStr, new { IPAddress });
-            return data;
+            return config.GetInfo<Model.db.EquipmentMessage>(SqlStr, new { IPAddress });
         }
 
         /// <summary>
@@ -769,8 +765,7 @@ namespace Logical
         {
             SqlDBHelper.SqlConfig config = new SqlDBHelper.SqlConfig();
             string sql = "select * from UserMessage where UserId=" + userid+ " and DtId=" +dtid;
-            List <Model.db.UserMessage> list = config.GetInfoList<Model.db.UserMessage>(sql);
-            return list;
+            return config.GetInfoList<Model.db.UserMessage>(sql);
         }
         #endregion
 
@@ -825,8 +820,7 @@ namespace Logical
             // limit syntax is MySQL/SQLite style.
             string SqlStr = " select * from V_Equipmentmessage where " + SqlWhere + " order by UnitName limit " + (PageIndex - 1) * PageSize + "," + PageSize;
             SqlDBHelper.SqlConfig config = new SqlDBHelper.SqlConfig();
-            List<Model.db.V_Equipmentmessage> data = config.GetInfoList<Model.db.V_Equipmentmessage>(SqlStr, new { Dtid, IPAddress, OnlineState });
-            return data;
+            return config.GetInfoList<Model.db.V_Equipmentmessage>(SqlStr, new { Dtid, IPAddress, OnlineState });
         }
 
         public static int GetEquipmentsCount(string Dtid = "", string IPAddress = "", string OnlineState = "", int EquipmentType = 0)
@@ -909,12 +903,10 @@ namespace Logical
             data.TimeStamp = timestamp;
             // The signature is lowercase MD5 of "MacCode:UserName:Password:timestamp", using the
             // current Unix time, so it is produced again for every request.
-            string sign = LibTools.PublicLibHelper.UserMd5("" + Equipment.MacCode + ":" + UserName + ":" + Password + ":" + timestamp + "").ToLower();
-            data.Sign = sign;
+            data.Sign = LibTools.PublicLibHelper.UserMd5("" + Equipment.MacCode + ":" + UserName + ":" + Password + ":" + timestamp + "").ToLower();
             CheckHeartMsg("MSG--->查询设备信息:" + JsonNewtonsoft.ToJSON(data));
             
-            Model.FaceAPI<object> result = CFaceHelper.GetDeviceInfo(Equipment.IPAddress, data);
-            return result;
+            return CFaceHelper.GetDeviceInfo(Equipment.IPAddress, data);
         }
 
 
@@ -947,13 +939,11 @@ namespace Logical
             data.Session = Equipment.Session;
             long timestamp = LibTools.PublicLibHelper.GetCurrentTimeUnix();
             data.TimeStamp = timestamp;
-            string sign = LibTools.PublicLibHelper.UserMd5("" + Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + timestamp + "").ToLower();
-            data.Sign = sign;
+            data.Sign = LibTools.PublicLibHelper.UserMd5("" + Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + timestamp + "").ToLower();
 
             data.Data = new Model.FaceIO();
             data.Data.ContinueSeconds = ContinueSeconds;
-            Model.FaceAPI<object>  result = DataFace.CFaceHelper.SetFaceIO(Equipment.IPAddress, data);
-            return result;
+            return DataFace.CFaceHelper.SetFaceIO(Equipment.IPAddress, data);
         }
 
 
@@ -972,10 +962,8 @@ namespace Logical
             data.Session = Equipment.Session;
             long timestamp = LibTools.PublicLibHelper.GetCurrentTimeUnix();
             data.TimeStamp = timestamp;
-            string sign = LibTools.PublicLibHelper.UserMd5("" + Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + timestamp + "").ToLower();
-            data.Sign = sign;
-            Model.FaceAPI<object> result = DataFace.CFaceHelper.ReStar(Equipment.IPAddress, data);
-            return result;
+            data.Sign = LibTools.PublicLibHelper.UserMd5("" + Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + timestamp + "").ToLower();
+            return DataFace.CFaceHelper.ReStar(Equipment.IPAddress, data);
         }
 
         /// <summary>
@@ -989,9 +977,7 @@ namespace Logical
             // every device.
             string SqlStr = " select * from EquipmentMessage  "+ (OnlineStatus>0?" where OnlineStatus=1":"");
             SqlDBHelper.SqlConfig config = new SqlDBHelper.SqlConfig();
-            List<Model.db.EquipmentMessage> data = config.GetInfoList<Model.db.EquipmentMessage>(SqlStr);
-
-            return data;
+            return config.GetInfoList<Model.db.EquipmentMessage>(SqlStr);
         }
         #endregion
     }

@@ -13,7 +13,7 @@ namespace Logical
         {
             string strSql = " insert into EquipmentSyncMessage(EquipmentId,UserId,SyncStatus,SyncTime) Values(@EquipmentID,@UserID,@SyncStatus,@SyncTime) ";
             SqlConfig sqlCfg = new SqlConfig();
-            bool rs = sqlCfg.UpdateSql(strSql, new { EquipmentID = EquipmentID, UserID = UserID, SyncStatus = (int)userSyncStatus, SyncTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+            sqlCfg.UpdateSql(strSql, new { EquipmentID = EquipmentID, UserID = UserID, SyncStatus = (int)userSyncStatus, SyncTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
         }
 
         public static List<EquipmentSyncMessage> GetSyncList(string EquipmentID = "", string UserID = "", UserSyncStatusEnum userSyncStatus = UserSyncStatusEnum.未知)
@@ -38,10 +38,8 @@ namespace Logical
             else
             {
                 string strSql = " select Id,EquipmentId,UserId,SyncStatus,SyncTime,FaceID from EquipmentSyncMessage " + str_where;
-                List<EquipmentSyncMessage> msgList = new List<EquipmentSyncMessage>();
                 SqlConfig sqlCfg = new SqlConfig();
-                msgList = sqlCfg.GetInfoList<EquipmentSyncMessage>(strSql, new { EquipmentID = EquipmentID, UserID = UserID, SyncStatus = (int)userSyncStatus });
-                return msgList;
+                return sqlCfg.GetInfoList<EquipmentSyncMessage>(strSql, new { EquipmentID = EquipmentID, UserID = UserID, SyncStatus = (int)userSyncStatus });
             }
 
         }

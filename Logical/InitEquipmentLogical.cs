@@ -17,8 +17,7 @@ namespace Logical
         public static ResultInfo<string> SetPassWord(string Ip, string cardPwd)
         {
             // The same value is passed for both password arguments of SetDevicePwd.
-            ResultInfo<string> ReultMsg = DataFace.FaceHelper.SetDevicePwd(Ip, cardPwd, cardPwd);
-            return ReultMsg;
+            return DataFace.FaceHelper.SetDevicePwd(Ip, cardPwd, cardPwd);
         }
 
         /// <summary>
@@ -77,7 +76,7 @@ namespace Logical
         public static bool CheckEquipmentWifiMod(string Ip)
         {
             String ModStr = DataFace.FaceHelper.getDeviceKey(Ip);
-            Boolean WifiOk = false;
+            Boolean WifiOk;
             // Takes the four characters starting at index 7 of the device key. A key shorter than
             // 11 characters throws ArgumentOutOfRangeException, and a null key throws
             // NullReferenceException; neither is caught here.
@@ -103,22 +102,16 @@ namespace Logical
         public static string GetDeviceSNCode(string Ip)
         {
             // The serial number is the full device key, returned as is with no trimming.
-            String ModStr = DataFace.FaceHelper.getDeviceKey(Ip);
-            return ModStr;
+            return DataFace.FaceHelper.getDeviceKey(Ip);
         }
         /// <summary>
         /// 设置设备参数
         /// </summary>
         public static Boolean SetConfig(string IP, string Pwd,Model.EquipmentCofing ConfigMsg)
         {
-            Boolean Backinfo = false;
-            
             ResultInfo<DeviceConfig> info = DataFace.FaceHelper.setConfig(IP, Pwd, JsonNewtonsoft.ToJSON(ConfigMsg));
             // Returns true only when the terminal answered and reported success.
-            Backinfo = info != null && info.success;
-       
-
-            return Backinfo;
+            return info != null && info.success;
         }
         /// <summary>
         /// 设置单个用户权限
@@ -136,8 +129,7 @@ namespace Logical
         /// </summary>
         public static ResultInfo<Person> AddUser(string IP, string Pwd, string Userid, String LcqxCommand, string TrueName)
         {
-            ResultInfo<Person> info = DataFace.FaceHelper.SetPerson(IP, Pwd, Userid, LcqxCommand, TrueName);
-            return info;
+            return DataFace.FaceHelper.SetPerson(IP, Pwd, Userid, LcqxCommand, TrueName);
         }
 
         /// <summary>
@@ -145,8 +137,7 @@ namespace Logical
         /// </summary>
         public static ResultInfo<Person> UpdateUsers(string IP, string Pwd, string Userid, String LcqxCommand, string TrueName)
         {
-            ResultInfo<Person> info = DataFace.FaceHelper.UpdatePerson(IP, Pwd, Userid, LcqxCommand, TrueName);
-            return info;
+            return DataFace.FaceHelper.UpdatePerson(IP, Pwd, Userid, LcqxCommand, TrueName);
         }
 
         public static bool SetHeart(string IP,string Pwd, string LocalIP, ListenerTypeEnum listenerType)

@@ -7,7 +7,6 @@ using Sodao.FastSocket.Server.Messaging;
 using SqlDBHelper;
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -55,7 +54,6 @@ namespace Logical
             SqlConfig sqlConfig = new SqlConfig("", SqlType.SQLite);
             Dictionary<string, string> headInfo = new Dictionary<string, string>();
             headInfo.Add("xqId", _XqInfo.xqId);
-            string url = ConfigurationManager.ConnectionStrings["HttpUrl"].ConnectionString.ToString();
             string result = NetWorkHelper.HttpPost("service=QrNetwork.GetDeviceList", "xqId=" + _XqInfo.xqId, headInfo);
             restDeviceModel device = JsonNewtonsoft.FromJSON<restDeviceModel>(result);
             if (device != null)
@@ -90,7 +88,7 @@ namespace Logical
                     {
                         //写入数据到sqlite中
                         string delcomm = "delete  from device";
-                        bool flag = sqlConfig.UpdateSql(delcomm);
+                        sqlConfig.UpdateSql(delcomm);
                         //有设备
                         string sql = "Insert into device values (@id, @num,@DtMacID, @name,@bluetoothmac,@fingermac1,@fingermac2,@ltype)";
                         sqlConfig.InsertBatch(sql, DeviceList);
@@ -239,8 +237,7 @@ namespace Logical
                                     //本机连接后查询数据库设备信息
                                     SqlConfig sqlConfig = new SqlConfig("", SqlType.SQLite);
                                     string comm = "select * from device where bluetoothmac=@mac";
-                                    List<Device> devise = new List<Device>();
-                                    devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
+                                    List<Device> devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
                                     if (devise.Count > 0)
                                     { 
                                             message.ReplyByte(connection,  CommDatas.Setting(messageText, _XqInfo.cardPwd, devise[0].num, _XqInfo.shanqu, devise[0].ltype));
@@ -331,8 +328,7 @@ namespace Logical
 
                                         SqlConfig sqlConfig = new SqlConfig("", SqlType.SQLite);
                                         string comm = "select * from device where bluetoothmac=@mac";
-                                        List<Device> devise = new List<Device>();
-                                        devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
+                                        List<Device> devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
                                         if (devise == null || devise.Count == 0)
                                         {
                                             setText("错误-->链接ID：" + connection.ConnectionID + "接受0x65【二维码上报乘梯命令】" + "Mac(" + strMac + ")地址不存在" + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
@@ -373,7 +369,7 @@ namespace Logical
                                             accessRecord.time = dateTime;
                                             accessRecord.CountNum = int.Parse(strCount);
                                             string upsql = " insert into AccessRecords(id,ltype,mac,dtid,dtmacid,pos,ltype2,time,CountNum) Values(" + accessRecord.id + "," + accessRecord.ltype + ",@mac," + accessRecord.dtid + "," + accessRecord.dtmacid + "," + accessRecord.pos + "," + accessRecord.ltype2 + ",@time," + accessRecord.CountNum + ") ";
-                                            bool isSuccess = sqlConfig.UpdateSql(upsql, new { mac = accessRecord.mac, time = accessRecord.time });
+                                            sqlConfig.UpdateSql(upsql, new { mac = accessRecord.mac, time = accessRecord.time });
 
                                             //上报乘客请求
                                             SaveToServerVisiter(ApiQueue, accessRecord);
@@ -421,8 +417,7 @@ namespace Logical
                                         string strMac = PublicLibHelper.byteTo16(MenCiMac).Trim().Replace(" ", ":");
                                         SqlConfig sqlConfig = new SqlConfig();
                                         string comm = "select * from device where bluetoothmac=@mac";
-                                        List<Device> devise = new List<Device>();
-                                        devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
+                                        List<Device> devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
                                         if (devise == null || devise.Count == 0)
                                         {
                                             setText("ERROR-->链接ID：" + connection.ConnectionID + "接受0x69【二维码乘梯命令】" + "Mac(" + strMac + ")地址不存在" + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
@@ -449,7 +444,7 @@ namespace Logical
                                         accessRecord.time = dateTime;
                                         accessRecord.CountNum = 0;
                                         string upsql = " insert into AccessRecords(id,ltype,mac,dtid,dtmacid,pos,ltype2,time,CountNum) Values(" + accessRecord.id + "," + accessRecord.ltype + ",@mac," + accessRecord.dtid + "," + accessRecord.dtmacid + "," + accessRecord.pos + "," + accessRecord.ltype2 + ",@time," + accessRecord.CountNum + ") ";
-                                        bool isSuccess = sqlConfig.UpdateSql(upsql, new { mac = accessRecord.mac, time = accessRecord.time });
+                                        sqlConfig.UpdateSql(upsql, new { mac = accessRecord.mac, time = accessRecord.time });
                                         setText("Msg-->链接ID：" + connection.ConnectionID + "接受0x69【二维码乘梯命令】" + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
 
                                         //上报乘客请求
@@ -495,7 +490,7 @@ namespace Logical
                                     List<VisitoCountRecord> VisitorList = sqlConfig.GetInfoList<VisitoCountRecord>(comm, new { ip = ip });
                                     string ids = string.Join(",", VisitorList.Select(m => m.id).ToArray());
                                     string upcmd = " delete from VisitoCountRecord where id in(" + ids + ") ";
-                                    bool success = sqlConfig.UpdateSql(upcmd);
+                                    sqlConfig.UpdateSql(upcmd);
                                     setText("记录-->清除IP:" + ip + " 相关的访客索引剩余次数(" + num + "条)" + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
                                     break;
                                 }
@@ -545,7 +540,7 @@ namespace Logical
         /// <param name="Visiterdata"></param>
         private async void SaveVisiterMsg(TaskQueue tqueue, object Visiterdata, byte[] MessageText)
         {
-            bool result = await tqueue.Run(() =>
+            await tqueue.Run(() =>
              {
                  return SaveVisiter((Visiterdata as QrCodeRecords), MessageText);
              }
@@ -559,7 +554,7 @@ namespace Logical
         /// <param name="Visiterdata"></param>
         private async void SaveToServerVisiter(TaskQueue tqueue, object Visiterdata)
         {
-            bool result = await tqueue.Run(() =>
+            await tqueue.Run(() =>
             {
                 return ToPhpAPI((Visiterdata as AccessRecords));
             }
@@ -637,7 +632,6 @@ namespace Logical
                 headInfo.Add("dtMacId", records.dtmacid.ToString());
                 headInfo.Add("userId", records.id.ToString());//userid 就是xh
                 headInfo.Add("pos", records.pos.ToString());
-                string url = ConfigurationManager.ConnectionStrings["HttpUrl"].ConnectionString.ToString();
                 string result = NetWorkHelper.HttpPost("service=QrNetwork.OwnerAccessLog", "xqId=" + _XqInfo.xqId + "&dtId=" + records.dtid.ToString() + "&dtMacId=" + records.dtmacid.ToString() + "&userId=" + records.id.ToString() + "&pos=" + records.pos.ToString(), headInfo);
                 restDeviceModel device = JsonNewtonsoft.FromJSON<restDeviceModel>(result);
                 if (device != null)
@@ -662,7 +656,6 @@ namespace Logical
                 headInfo.Add("indexes", records.id.ToString());
                 headInfo.Add("type", "1");
                 headInfo.Add("pos", records.pos.ToString());
-                string url = ConfigurationManager.ConnectionStrings["HttpUrl"].ConnectionString.ToString();
                 string result = NetWorkHelper.HttpPost("service=QrNetwork.AccessLog", "xqId=" + _XqInfo.xqId + "&dtId=" + records.dtid.ToString() + "&dtMacId=" + records.dtmacid.ToString() + "&indexes=" + records.id.ToString() + "&type=1&pos=" + records.pos.ToString(), headInfo);
                 restDeviceModel device = JsonNewtonsoft.FromJSON<restDeviceModel>(result);
                 if (device != null && device.result.code == 0)
@@ -702,9 +695,8 @@ namespace Logical
         private bool SaveVisiter(QrCodeRecords VisiterMsg, byte[] MessageText)
         {
             string comm = "select * from qrcoderecords where turns=" + VisiterMsg.turns + " and number=" + VisiterMsg.number + " ";
-            List<QrCodeRecords> records = new List<QrCodeRecords>();
             SqlConfig sqlConfig = new SqlConfig("", SqlType.SQLite);
-            records = sqlConfig.GetInfoList<QrCodeRecords>(comm);
+            List<QrCodeRecords> records = sqlConfig.GetInfoList<QrCodeRecords>(comm);
             if (records != null && records.Count > 0)
             {
                 //更新剩余次数
@@ -717,7 +709,7 @@ namespace Logical
                 //保存到访客信息到数据库
                 string upsql = "insert into qrcoderecords values(" + VisiterMsg.turns + "," + VisiterMsg.number + "," + VisiterMsg.total + "," + VisiterMsg.total + ",'')";
 
-                bool Success = sqlConfig.UpdateSql(upsql);
+                sqlConfig.UpdateSql(upsql);
 
             }
             #region  -更新数据库-
@@ -736,7 +728,7 @@ namespace Logical
                 {
                     string upcommon = " Update qrcoderecords set remaining=" + VisiterMsg.remaining + " where turns=" + VisiterMsg.turns + " and number=" + VisiterMsg.number;
 
-                    bool Success = sqlConfig2.UpdateSql(upcommon);
+                    sqlConfig2.UpdateSql(upcommon);
                 }
 
                 return true;

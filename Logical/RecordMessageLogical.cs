@@ -37,8 +37,7 @@ namespace Logical
                            + Record.DtmacId + ","
                            + "@MacCode) ";
             SqlConfig sqlBase = new SqlConfig();
-            var v = sqlBase.UpdateSql(sql, Record);
-            return v;
+            return sqlBase.UpdateSql(sql, Record);
         }
         /// <summary>
         /// 设置通行记录上传状态
@@ -52,8 +51,7 @@ namespace Logical
                       + "and DtmacId=" + Record.DtmacId + " "
                       + "and MacCode=@MacCode";
             SqlConfig sqlBase = new SqlConfig();
-            var v = sqlBase.UpdateSql(sql, Record);
-            return v;
+            return sqlBase.UpdateSql(sql, Record);
         }
         /// <summary>
         /// 获取通行记录数

@@ -68,8 +68,7 @@ namespace Logical
                 sql = " select DtId,UnitNum from UnitMessage where XqId=@xiaoqu_id and BuildingNum=@Unit";
             }
             SqlConfig sqlBase = new SqlConfig();
-            var list = sqlBase.GetInfoList<UnitMessage>(sql, new { xiaoqu_id, Unit });
-            return list;
+            return sqlBase.GetInfoList<UnitMessage>(sql, new { xiaoqu_id, Unit });
         }
         /// <summary>
         /// 根据单元ID获取戴梯信息
@@ -78,8 +77,7 @@ namespace Logical
         {
             var sql = " select * from UnitMessage where DtId=" + Dtid;
             SqlConfig sqlBase = new SqlConfig();
-            var list = sqlBase.GetInfo<UnitMessage>(sql);
-            return list;
+            return sqlBase.GetInfo<UnitMessage>(sql);
         }
         /// <summary>
         /// 校验电梯信息

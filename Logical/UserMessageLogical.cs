@@ -471,19 +471,16 @@ namespace Logical
         /// <param name="dtid"></param>
         public static List<UserMessage> GetUsers(int xiaoqu_id, int dtid = 0)
         {
-            List<UserMessage> users = new List<UserMessage>();
             // Rows with State=1 are left out. UpdateUserState uses State=1 to mark users waiting
             // for deletion from the terminals. A dtid of 0 or less means every unit in the
             // community.
             string strSql = " select * from UserMessage where xqid=" + xiaoqu_id + " and (State<>1 or State is NULL) " + (dtid > 0 ? " and dtid=" + dtid : "");
             SqlDBHelper.SqlConfig sqlconfig = new SqlDBHelper.SqlConfig();
-            users = sqlconfig.GetInfoList<UserMessage>(strSql);
-            return users;
+            return sqlconfig.GetInfoList<UserMessage>(strSql);
         }
 
         public static List<UserMessage> GetUsers(int xiaoqu_id, int dtid, int EquipmentId, FaceEnum.UserSyncStatusEnum SyncStatus)
         {
-            List<UserMessage> users = new List<UserMessage>();
             // The equipment id and sync status arguments do not narrow this query. It returns
             // every user of the community, and of the unit when dtid > 0, including rows with
             // State=1.
@@ -491,8 +488,7 @@ namespace Logical
                         " where UserMessage.xqid=" + xiaoqu_id + 
                         (dtid > 0 ? " and UserMessage.dtid=" + dtid : "")+" "; 
             SqlDBHelper.SqlConfig sqlconfig = new SqlDBHelper.SqlConfig();
-            users = sqlconfig.GetInfoList<UserMessage>(strSql);
-            return users;
+            return sqlconfig.GetInfoList<UserMessage>(strSql);
         }
 
 
@@ -1108,7 +1104,6 @@ namespace Logical
 
                         Model.db.UserMessage item = items.Where(m => m.UserId == user.UserId).First();
                         user.FaceUrl = item.FaceUrl;
-                        string Lcqx = "";
                         //重新判断楼层权限
                         UpdateUserFace(user);
                         OptionRecord("人脸下发---->更新用户本地照片");
@@ -1297,7 +1292,6 @@ namespace Logical
                     {
                         Model.db.UserMessage item = items.Where(m => m.VisiterGuid == user.VisiterGuid).First();
                         user.FaceUrl = item.FaceUrl;
-                        string Lcqx = "";
                         //重新判断楼层权限
                         UpdateUserFace(user);
                         OptionRecord("人脸下发---->更新用户本地照片");
@@ -1830,11 +1824,9 @@ namespace Logical
                 strSql = " select * from UserMessage where VisiterGuid = @VisiterGuid and IsVisit=1";
             }
             SqlDBHelper.SqlConfig sqlconfig = new SqlDBHelper.SqlConfig();
-            List<UserMessage> users = new List<UserMessage>();
             // All three parameters are always supplied. The query text decides which ones are
             // used. The Userids array expands into the IN list.
-            users = sqlconfig.GetInfoList<UserMessage>(strSql, new { Userids = Userid.Split(','), DtId = dtid, VisiterGuid = Userid });
-            return users;
+            return sqlconfig.GetInfoList<UserMessage>(strSql, new { Userids = Userid.Split(','), DtId = dtid, VisiterGuid = Userid });
         }
 
 
@@ -2441,7 +2433,7 @@ namespace Logical
                         if (Fmodels != null)
                         {
                             //先删除设备中权限
-                            DataFace.Model.ResultInfo<string> result_DelButh = DataFace.FaceHelper.Deletepermissions(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString());
+                            DataFace.FaceHelper.Deletepermissions(tequipment.IPAddress, xiaoqu.XqPwd, item.UserId.ToString());
                         }
 
                         //判断用户是否存在
@@ -2617,8 +2609,7 @@ namespace Logical
             param.Add("userId", userId);
             // cardState "4" is sent after a face write succeeds and "5" after a delete. userId may
             // be a single id or a comma-joined list.
-            string result = NetWorkHelper.HttpPost("service=NewControl.editFaceStateYptUface", "xqid=" + xqid + "&dt_mc_id=" + dt_mc_id + "&dtid=" + dtid + "&cardState=" + cardState + "&userId=" + userId, param);
-            Model.restModel<object> _result = JsonNewtonsoft.FromJSON<restModel<object>>(result);
+            NetWorkHelper.HttpPost("service=NewControl.editFaceStateYptUface", "xqid=" + xqid + "&dt_mc_id=" + dt_mc_id + "&dtid=" + dtid + "&cardState=" + cardState + "&userId=" + userId, param);
             // Always returns false regardless of the platform's response. Callers cannot use the
             // result to detect failure.
             return false;
@@ -2905,8 +2896,7 @@ namespace Logical
             // The device signature is the lowercase MD5 of "MacCode:UserName:PassWord:TimeUnix".
             // TimeUnix is the same value sent as TimeStamp, so both must come from this one read
             // of the clock.
-            string sing = ((Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix)).UserMd5().ToLower();
-            dataFace.Sign = sing;
+            dataFace.Sign = (Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix).UserMd5().ToLower();
 
             dataFace.Data = new Face.CFaceRequest();
             dataFace.Data.Action = "getPerson";
@@ -2934,8 +2924,7 @@ namespace Logical
 
             long TimeUnix = PublicLibHelper.GetCurrentTimeUnix();
             dataFace.TimeStamp = TimeUnix;
-            string sing = ((Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix)).UserMd5().ToLower();
-            dataFace.Sign = sing;
+            dataFace.Sign = (Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix).UserMd5().ToLower();
 
             dataFace.Data = new Face.CFaceRequest();
             dataFace.Data.Action = "addPerson";
@@ -2984,8 +2973,7 @@ namespace Logical
 
             long TimeUnix = PublicLibHelper.GetCurrentTimeUnix();
             dataFace.TimeStamp = TimeUnix;
-            string sing = ((Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix)).UserMd5().ToLower();
-            dataFace.Sign = sing;
+            dataFace.Sign = (Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix).UserMd5().ToLower();
 
             dataFace.Data = new Face.CFaceRequest();
             dataFace.Data.Action = "editPerson";
@@ -3024,16 +3012,14 @@ namespace Logical
 
             long TimeUnix = PublicLibHelper.GetCurrentTimeUnix();
             dataFace.TimeStamp = TimeUnix;
-            string sing = ((Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix)).UserMd5().ToLower();
-            dataFace.Sign = sing;
+            dataFace.Sign = (Equipment.MacCode + ":" + Equipment.UserName + ":" + Equipment.PassWord + ":" + TimeUnix).UserMd5().ToLower();
 
             dataFace.Data = new Face.CFaceRequest();
             dataFace.Data.Action = "deletePerson";
             dataFace.Data.PersonType = 2;
             dataFace.Data.PersonId = UserId;
 
-            FaceAPI<Face.CFaceRequest> result = DataFace.CFaceHelper.EditPerson(Equipment.IPAddress, dataFace);
-            return result;
+            return DataFace.CFaceHelper.EditPerson(Equipment.IPAddress, dataFace);
         }
 
 
