@@ -28,62 +28,48 @@ namespace Logical
                 switch (jObjOrder.ToString())
                 { 
                     case "Face_Add"://配置用户人脸
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        Face_Add(_MQTTMsg);
+                        Face_Add(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                     case "Face_Update":
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg4 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        Face_Add(_MQTTMsg4);
+                        Face_Add(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                     case "User_Add"://配置用户权限
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg1 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        User_Add(_MQTTMsg1);
+                        User_Add(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                     case "User_Update":
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg7 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        User_Add(_MQTTMsg7);
+                        User_Add(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                     case "User_Delete":
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg2 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        User_Delete(_MQTTMsg2);
+                        User_Delete(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                     case "PassTime_Set":
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg3 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        SetPassTime(_MQTTMsg3);
+                        SetPassTime(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                     case "Time_Set":
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg6 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        SetPermissions(_MQTTMsg6);
+                        SetPermissions(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                     case"Unit_Add":
-                        MQTTMsg<Model.db.UnitMessage> _MQTTMsg8 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UnitMessage>>(MQTTMsg);
-                        Unit_Add(_MQTTMsg8);
+                        Unit_Add(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UnitMessage>>(MQTTMsg));
                         break;
                     case"Unit_Update":
-                        MQTTMsg<Model.db.UnitMessage> _MQTTMsg9 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UnitMessage>>(MQTTMsg);
-                        Unit_Update(_MQTTMsg9);
+                        Unit_Update(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UnitMessage>>(MQTTMsg));
                         break;
                     case "Unit_Delete":
-                        MQTTMsg<Model.db.UnitMessage> _MQTTMsg10 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UnitMessage>>(MQTTMsg);
-                        Unit_Delete(_MQTTMsg10);
+                        Unit_Delete(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UnitMessage>>(MQTTMsg));
                         break;
                     case "Equ_Add":
-                        MQTTMsg<Model.db.EquipmentMessage> _MQTTMsg11 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.EquipmentMessage>>(MQTTMsg);
                         // Equipment add and update pass only the data part of the message. Delete
                         // passes the whole message and reads its model.
-                        Equ_Add(_MQTTMsg11.data);
+                        Equ_Add(JsonConvert.DeserializeObject<MQTTMsg<Model.db.EquipmentMessage>>(MQTTMsg).data);
                         break;
                     case "Equ_Update":
-                        MQTTMsg<Model.db.EquipmentMessage> _MQTTMsg12 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.EquipmentMessage>>(MQTTMsg);
-                        Equ_Update(_MQTTMsg12.data);
+                        Equ_Update(JsonConvert.DeserializeObject<MQTTMsg<Model.db.EquipmentMessage>>(MQTTMsg).data);
                         break;
                     case "Equ_Delete":
-                        MQTTMsg<Model.db.EquipmentMessage> _MQTTMsg13 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.EquipmentMessage>>(MQTTMsg);
-                        Equ_Delete(_MQTTMsg13);
+                        Equ_Delete(JsonConvert.DeserializeObject<MQTTMsg<Model.db.EquipmentMessage>>(MQTTMsg));
                         break;
                     case "VisitFace":
-                        MQTTMsg<Model.db.UserMessage> _MQTTMsg5 = JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg);
-                        VisitFace(_MQTTMsg5);
+                        VisitFace(JsonConvert.DeserializeObject<MQTTMsg<Model.db.UserMessage>>(MQTTMsg));
                         break;
                 }
                 return ""; 
