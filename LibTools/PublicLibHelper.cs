@@ -27,11 +27,10 @@ namespace LibTools
         /// <returns></returns>
         public static string UserMd5(this string str)
         {
-            string cl = str;
             string pwd = "";
             MD5 md5 = MD5.Create();//实例化一个md5对像
                                    // 加密后是一个字节类型的数组，这里要注意编码UTF8/Unicode等的选择　
-            byte[] s = md5.ComputeHash(Encoding.UTF8.GetBytes(cl));
+            byte[] s = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
             for (int i = 0; i < s.Length; i++)
             {
                 // 将得到的字符串使用十六进制类型格式。格式后的字符是小写的字母，如果使用大写（X）则格式后的字符是大写字符 

@@ -195,8 +195,8 @@ namespace Logical
                                 }
                             }
                         }
-                        bool result2 = InsertEquipmentMsgBatch(list);
-                        if (result2) { EquipMentProssBar(list.Count); }
+                        bool isEquipmentInsert = InsertEquipmentMsgBatch(list);
+                        if (isEquipmentInsert) { EquipMentProssBar(list.Count); }
                     }
                 }
                 EquipmentFinish();
@@ -242,8 +242,8 @@ namespace Logical
                                 // In this path the existence check includes the type, unlike
                                 // GetEquipmentMessage, so one IP may be stored once as type 1 and
                                 // once as type 2.
-                                bool isEronExists = CheckEquipment(equ.UFaceIP.ToString(), 1);
-                                if (!isEronExists)
+                                bool isEquipmentExists = CheckEquipment(equ.UFaceIP.ToString(), 1);
+                                if (!isEquipmentExists)
                                 {
                                     SyncDataCallBack("新增Face3设备绑定信息,IP:" + equ.UFaceIP);
                                     Model.db.EquipmentMessage Face = new Model.db.EquipmentMessage();
@@ -262,8 +262,8 @@ namespace Logical
                             //Face8设备
                             if (!string.IsNullOrEmpty(equ.CFaceIP))
                             {
-                                bool isEronExists = CheckEquipment(equ.CFaceIP.ToString(), 2);
-                                if (!isEronExists)
+                                bool isEquipmentExists = CheckEquipment(equ.CFaceIP.ToString(), 2);
+                                if (!isEquipmentExists)
                                 {
                                     SyncDataCallBack("新增Face8设备绑定信息,IP:" + equ.CFaceIP);
                                     Model.db.EquipmentMessage Face = new Model.db.EquipmentMessage();
@@ -742,9 +742,9 @@ namespace Logical
 
             //查询需要同步的Face3设备
             string SqlStr2 = "select CommunityMessage.XqPwd from UnitMessage left join CommunityMessage on UnitMessage.Xqid = CommunityMessage.XqId where UnitMessage.Dtid = " + equ.FirstOrDefault().DtId;
-            // DeviceModel is dereferenced without a null check. A unit with no matching row throws
+            // community is dereferenced without a null check. A unit with no matching row throws
             // as soon as a leftover device needs a reset.
-            Model.db.CommunityMessage DeviceModel = config.GetInfo<Model.db.CommunityMessage>(SqlStr2);
+            Model.db.CommunityMessage community = config.GetInfo<Model.db.CommunityMessage>(SqlStr2);
             //同步需要线下的设备
             foreach (Model.db.EquipmentMessage delitem in ListEquipment.Where(m => !string.IsNullOrEmpty(m.IPAddress)))
             {
@@ -753,7 +753,7 @@ namespace Logical
                 if (delitem.EquipmentType == 1)
                 {
                     //脱离联网(库中密码为密文,设备用解密后的密码,同 CommunityLogical.GetCommunity)
-                    FaceHelper.reSet(delitem.IPAddress, DataFace.Bean.AESCrypt.Decrypt(DeviceModel.XqPwd).Replace(" ", ""));
+                    FaceHelper.reSet(delitem.IPAddress, DataFace.Bean.AESCrypt.Decrypt(community.XqPwd).Replace(" ", ""));
                 }
             }
 
@@ -790,12 +790,12 @@ namespace Logical
 
             //查询需要同步的Face3设备
             string SqlStr2 = "select CommunityMessage.XqPwd from UnitMessage left join CommunityMessage on UnitMessage.Xqid = CommunityMessage.XqId where UnitMessage.Dtid = " + equ.DtId;
-            Model.db.CommunityMessage DeviceModel = config.GetInfo<Model.db.CommunityMessage>(SqlStr2);
+            Model.db.CommunityMessage community = config.GetInfo<Model.db.CommunityMessage>(SqlStr2);
             //同步需要线下的设备
             foreach (Model.db.EquipmentMessage delitem in ListEquipment.Where(m => !string.IsNullOrEmpty(m.IPAddress)))
             {
 
-                FaceHelper.reSet(delitem.IPAddress, DataFace.Bean.AESCrypt.Decrypt(DeviceModel.XqPwd).Replace(" ", ""));
+                FaceHelper.reSet(delitem.IPAddress, DataFace.Bean.AESCrypt.Decrypt(community.XqPwd).Replace(" ", ""));
             }
 
             //清除当前单元数据

@@ -15,34 +15,34 @@ namespace Logical
 {
     public class HttpListenerHelper
     {
-        HttpListener listerner;
+        HttpListener listener;
         public delegate void ResponseEventArges(HttpListenerContext ctx);
         public event ResponseEventArges ResponseEvent;
         AsyncCallback ac = null;//关闭回调
         public HttpListenerHelper(String[] prefixes,AuthenticationSchemes authent=AuthenticationSchemes.Anonymous)
         {
-            listerner = new HttpListener();
-            listerner.AuthenticationSchemes = authent;
+            listener = new HttpListener();
+            listener.AuthenticationSchemes = authent;
             foreach (string s in prefixes)
             {
-                listerner.Prefixes.Add(s);
+                listener.Prefixes.Add(s);
                 Console.WriteLine(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " : HttpListener：" + s);
             }
         }
 
         public void Start()
         {
-            if (!listerner.IsListening)
+            if (!listener.IsListening)
             {
-                listerner.Start();
+                listener.Start();
                 ac = new AsyncCallback(GetContextAsyncCallback);
-                listerner.BeginGetContext(ac, null);
+                listener.BeginGetContext(ac, null);
                 Console.WriteLine(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " : Start");
             }
         }
         public void Stop()
         {
-            listerner.Stop();
+            listener.Stop();
         }
 
         public void GetContextAsyncCallback(IAsyncResult ia)
@@ -51,7 +51,7 @@ namespace Logical
             {
                 if (ia.IsCompleted)
                 {
-                    HttpListenerContext ctx = listerner.EndGetContext(ia);
+                    HttpListenerContext ctx = listener.EndGetContext(ia);
                     ctx.Response.StatusCode = 200;
                     if (ResponseEvent != null)
                     {
@@ -71,9 +71,9 @@ namespace Logical
             {
                 //客户端中断请求或本次请求出错时,不影响下一次监听
             }
-            if (listerner.IsListening)
+            if (listener.IsListening)
             {
-                listerner.BeginGetContext(ac, null);//进行下一步监听请求
+                listener.BeginGetContext(ac, null);//进行下一步监听请求
             }
         }
 

@@ -237,12 +237,12 @@ namespace Logical
                                     //本机连接后查询数据库设备信息
                                     SqlConfig sqlConfig = new SqlConfig("", SqlType.SQLite);
                                     string comm = "select * from device where bluetoothmac=@mac";
-                                    List<Device> devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
-                                    if (devise.Count > 0)
+                                    List<Device> devices = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
+                                    if (devices.Count > 0)
                                     { 
-                                            message.ReplyByte(connection,  CommDatas.Setting(messageText, _XqInfo.cardPwd, devise[0].num, _XqInfo.shanqu, devise[0].ltype));
+                                            message.ReplyByte(connection,  CommDatas.Setting(messageText, _XqInfo.cardPwd, devices[0].num, _XqInfo.shanqu, devices[0].ltype));
                                      
-                                        setText("接收-->链接ID：" + connection.ConnectionID + "接受0x60【二维码设置命令】" + "\r\nMsg-->设备：" + strMac + "连接成功,进行相关配置" + "\r\nMsg-->梯号:" + devise[0].num + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
+                                        setText("接收-->链接ID：" + connection.ConnectionID + "接受0x60【二维码设置命令】" + "\r\nMsg-->设备：" + strMac + "连接成功,进行相关配置" + "\r\nMsg-->梯号:" + devices[0].num + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
                                     }
                                     else
                                     {
@@ -328,8 +328,8 @@ namespace Logical
 
                                         SqlConfig sqlConfig = new SqlConfig("", SqlType.SQLite);
                                         string comm = "select * from device where bluetoothmac=@mac";
-                                        List<Device> devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
-                                        if (devise == null || devise.Count == 0)
+                                        List<Device> devices = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
+                                        if (devices == null || devices.Count == 0)
                                         {
                                             setText("错误-->链接ID：" + connection.ConnectionID + "接受0x65【二维码上报乘梯命令】" + "Mac(" + strMac + ")地址不存在" + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
                                             break;
@@ -354,15 +354,15 @@ namespace Logical
                                             accessRecord.id = Convert.ToInt64(turns.ToString() + ((uint)hexIndexes).ToString());
                                             accessRecord.ltype = 2;
                                             accessRecord.mac = strMac;
-                                            if (devise.First().ltype == "1")
+                                            if (devices.First().ltype == "1")
                                             {
-                                                accessRecord.dtid = devise.First().id;
-                                                accessRecord.dtmacid = devise.First().DtMacID;
+                                                accessRecord.dtid = devices.First().id;
+                                                accessRecord.dtmacid = devices.First().DtMacID;
                                                 accessRecord.pos = 1;
                                             }
                                             else
                                             {
-                                                accessRecord.dtid = devise.First().id;
+                                                accessRecord.dtid = devices.First().id;
                                                 accessRecord.pos = 2;
                                             }
                                             accessRecord.ltype2 = 1;
@@ -417,8 +417,8 @@ namespace Logical
                                         string strMac = PublicLibHelper.byteTo16(MenCiMac).Trim().Replace(" ", ":");
                                         SqlConfig sqlConfig = new SqlConfig();
                                         string comm = "select * from device where bluetoothmac=@mac";
-                                        List<Device> devise = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
-                                        if (devise == null || devise.Count == 0)
+                                        List<Device> devices = sqlConfig.GetInfoList<Device>(comm, new { mac = strMac });
+                                        if (devices == null || devices.Count == 0)
                                         {
                                             setText("ERROR-->链接ID：" + connection.ConnectionID + "接受0x69【二维码乘梯命令】" + "Mac(" + strMac + ")地址不存在" + "\r\nMsg-->时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
                                             break;
@@ -429,15 +429,15 @@ namespace Logical
                                         accessRecord.id = hexIndexes;
                                         accessRecord.ltype = 1;
                                         accessRecord.mac = strMac;
-                                        if (devise.First().ltype == "1")
+                                        if (devices.First().ltype == "1")
                                         {
-                                            accessRecord.dtid = devise.First().id;
-                                            accessRecord.dtmacid = devise.First().DtMacID;
+                                            accessRecord.dtid = devices.First().id;
+                                            accessRecord.dtmacid = devices.First().DtMacID;
                                             accessRecord.pos = 1;
                                         }
                                         else
                                         {
-                                            accessRecord.dtid = devise.First().id;
+                                            accessRecord.dtid = devices.First().id;
                                             accessRecord.pos = 2;
                                         }
                                         accessRecord.ltype2 = 1;
@@ -511,10 +511,10 @@ namespace Logical
             lock (_Check)
             {
                 bool result = false;
-                SqlConfig SqlConfig = new SqlConfig("", SqlType.SQLite);
+                SqlConfig sqlConfig = new SqlConfig("", SqlType.SQLite);
 
                 string comm = " select * from AccessRecords where id=" + turns.ToString() + ((uint)num).ToString() + " and ltype=2 and  CountNum=@Total";
-                List<AccessRecords> record = SqlConfig.GetInfoList<AccessRecords>(comm, new { Total = Total });
+                List<AccessRecords> record = sqlConfig.GetInfoList<AccessRecords>(comm, new { Total = Total });
                 if (record != null && record.Count > 0)
                     result = true;
                 else

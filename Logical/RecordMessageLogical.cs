@@ -160,10 +160,10 @@ namespace Logical
         {
             string sql = " select * from RecordMessage where UploadState is NULL";
             SqlConfig sc = new SqlConfig();
-            var coms = sc.GetInfoList<RecordMessage>(sql);
-            if (coms != null && coms.Count > 0)
+            var records = sc.GetInfoList<RecordMessage>(sql);
+            if (records != null && records.Count > 0)
             {
-                foreach (var item in coms)
+                foreach (var item in records)
                 {
 
                     // Each pending row is looked up again by MacCode; the device's DtId is what
@@ -202,10 +202,10 @@ namespace Logical
                 }
                 //删除30天前的通行记录
                 string sql1 = " select * from RecordMessage where RecordTime<'" + DateTime.Now.AddDays(-30).ToString("yyyy-MM-dd 00:00:00") + "'";
-                var c1 = sc.GetInfoList<RecordMessage>(sql1);
-                if (c1 != null && c1.Count > 0)
+                var oldRecords = sc.GetInfoList<RecordMessage>(sql1);
+                if (oldRecords != null && oldRecords.Count > 0)
                 {
-                    string sqld = " delete from RecordMessage where Id in(" + string.Join(",", c1.Select(m => m.Id).ToArray()) + ")";
+                    string sqld = " delete from RecordMessage where Id in(" + string.Join(",", oldRecords.Select(m => m.Id).ToArray()) + ")";
                     sc.UpdateSql(sqld);
                 }
                 // true means pending rows were found, not that they all uploaded.
@@ -272,12 +272,12 @@ namespace Logical
                         foreach (var item in results.data.records)
                         {
                             var userId = item.personId;
-                            var dtId = equ.DtMacID.ToString();
+                            var dtMacId = equ.DtMacID.ToString();
                             RecordTime = new DateTime(1970, 1, 1, 8, 0, 0);
                             RecordTime = RecordTime.AddMilliseconds(Convert.ToInt64(item.time));
                             var time = RecordTime.ToString("yyyy-MM-dd HH:mm:ss");
                             //将记录插入到表里
-                            var check = CheckRecord(userId, dtId, time);
+                            var check = CheckRecord(userId, dtMacId, time);
                             // A record is inserted only if no near-duplicate exists. It is posted
                             // only after a successful insert, so a failed post is left for
                             // ReUploadRecord.

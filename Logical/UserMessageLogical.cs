@@ -251,8 +251,8 @@ namespace Logical
                     }
                     // Existence is re-checked just before the batch insert, so a row written after
                     // the per-item check is not inserted again.
-                    bool suer=InsertUserBatch(users.ToList().Where(m=>CheckUserMsg(m)==false).ToList());
-                    if (suer)
+                    bool isInsert=InsertUserBatch(users.ToList().Where(m=>CheckUserMsg(m)==false).ToList());
+                    if (isInsert)
                     {
                         UserStep(users.Count);
                     }
@@ -502,13 +502,13 @@ namespace Logical
             // Users must be a PullUserMessge carrying the target terminal's IP, password and id.
             PullUserMessge models = Users as PullUserMessge;
          
-            List<UserMessage> Users1 = GetUsers(models.User.XqId, models.User.DtId);
+            List<UserMessage> unitUsers = GetUsers(models.User.XqId, models.User.DtId);
 
-            if (Users1 != null && Users1.Count>0)
+            if (unitUsers != null && unitUsers.Count>0)
             {
-                UserCount(Users1.Count);
+                UserCount(unitUsers.Count);
                 UnitMessage unit = UnitMessageLogical.GetUnit(models.User.DtId);
-                foreach (var item in Users1)
+                foreach (var item in unitUsers)
                 {
                     string lcqx = "";
                     ///根据门口机权限重新计算楼层权限
@@ -602,8 +602,8 @@ namespace Logical
                     if (equipments != null && equipments.Count > 0)//在线状态属性是1
                     {
 
-                        List<EquipmentMessage> equipments1 = equipments.ToList().Where(m=>!string.IsNullOrEmpty(m.IPAddress)).ToList() ;//批量获取ip地址
-                        foreach (var tequipment in equipments1)//遍历每台设备
+                        List<EquipmentMessage> equipmentsWithIP = equipments.ToList().Where(m=>!string.IsNullOrEmpty(m.IPAddress)).ToList() ;//批量获取ip地址
+                        foreach (var tequipment in equipmentsWithIP)//遍历每台设备
                         {
                             // The photo URL and floor command are resolved once per user and
                             // reused for every terminal.
@@ -841,8 +841,8 @@ namespace Logical
                 if (equipments != null && equipments.Count > 0)//在线状态属性是1
                 {
 
-                    List<EquipmentMessage> equipments1 = equipments.ToList().Where(m => !string.IsNullOrEmpty(m.IPAddress)).ToList();//批量获取ip地址
-                    foreach (var tequipment in equipments1)//遍历每台设备
+                    List<EquipmentMessage> equipmentsWithIP = equipments.ToList().Where(m => !string.IsNullOrEmpty(m.IPAddress)).ToList();//批量获取ip地址
+                    foreach (var tequipment in equipmentsWithIP)//遍历每台设备
                     {
                         if (string.IsNullOrEmpty(FaceUrl))
                         {
@@ -1038,12 +1038,12 @@ namespace Logical
 
                 List<UserMessage> UserList = GetUsers(models.User.XqId, models.User.DtId, Convert.ToInt32(models.EquipmentID), FaceEnum.UserSyncStatusEnum.用户写入成功);
                 //添加头像链接不为空
-                List<UserMessage> userlist = UserList.Where(m => !string.IsNullOrEmpty(m.FaceUrl)).ToList();
+                List<UserMessage> usersWithFace = UserList.Where(m => !string.IsNullOrEmpty(m.FaceUrl)).ToList();
                 // Only users with a photo URL are counted and pushed.
-                UserFaceCount(userlist.Count);
-                if (userlist != null && userlist.Count > 0)
+                UserFaceCount(usersWithFace.Count);
+                if (usersWithFace != null && usersWithFace.Count > 0)
                 {
-                    foreach (UserMessage item in userlist)
+                    foreach (UserMessage item in usersWithFace)
                     {
                         OptionRecord("人脸下发---->读取用户[" + item.True_Name + "]人脸照片" + item.FaceUrl);
                         Image img = ImageDownload.ImgSave(item.FaceUrl, !string.IsNullOrEmpty(item.VisiterGuid) ? item.VisiterGuid : item.UserId.ToString(), item.DtId, Convert.ToInt32(models.EquipmentID));
@@ -2782,13 +2782,13 @@ namespace Logical
         {
             // Users marked State=1 by UpdateUserState are retried here until every terminal of
             // their unit confirms removal.
-            List<UserMessage> lstVisitGuest = UserMessageLogical.GetDeleteUsers();
-            if (lstVisitGuest != null && lstVisitGuest.Count > 0)
+            List<UserMessage> deleteUsers = UserMessageLogical.GetDeleteUsers();
+            if (deleteUsers != null && deleteUsers.Count > 0)
             {
                 // The community password comes from the first pending user and is used for all of
                 // them.
-                CommunityMessage xiaoqu = CommunityLogical.GetCommunity(lstVisitGuest.First().XqId);
-                foreach (var item in lstVisitGuest)
+                CommunityMessage xiaoqu = CommunityLogical.GetCommunity(deleteUsers.First().XqId);
+                foreach (var item in deleteUsers)
                 {
                     List<EquipmentMessage> equipments = EquipmentMessageLogical.GetEquipments(item.DtId.ToString(), 0);
                     bool IsDelete = true;//是否删除服务器数据
@@ -3036,20 +3036,20 @@ namespace Logical
                 // included here.
                 string strSql = " select * from UserMessage where ActiveDate<'" + DateTime.Now.ToString("yyyy-MM-dd") + "'";
                 SqlDBHelper.SqlConfig sqlconfig = new SqlDBHelper.SqlConfig();
-                List<Model.db.UserMessage> lstVisitGuest = sqlconfig.GetInfoList<Model.db.UserMessage>(strSql);
-                if(lstVisitGuest != null && lstVisitGuest.Count > 0)
+                List<Model.db.UserMessage> expiredUsers = sqlconfig.GetInfoList<Model.db.UserMessage>(strSql);
+                if(expiredUsers != null && expiredUsers.Count > 0)
                 {
                     // The community password and terminal list are taken from the first expired
                     // row. They are used for every expired row, whatever its own unit.
-                    CommunityMessage xiaoqu = CommunityLogical.GetCommunity(lstVisitGuest.First().XqId);
-                    List<EquipmentMessage> equipments = EquipmentMessageLogical.GetEquipments(lstVisitGuest.First().DtId.ToString(), 1);//设备,人脸记录同步时间
+                    CommunityMessage xiaoqu = CommunityLogical.GetCommunity(expiredUsers.First().XqId);
+                    List<EquipmentMessage> equipments = EquipmentMessageLogical.GetEquipments(expiredUsers.First().DtId.ToString(), 1);//设备,人脸记录同步时间
                     if(equipments!=null&&equipments.Count > 0)
                     {
                         foreach (var item in equipments)
                         {
                             if (item.EquipmentType == 2)
                             {
-                                foreach (var tuser in lstVisitGuest)
+                                foreach (var tuser in expiredUsers)
                                 {
                                     FaceAPI<Face.CFaceRequest> temp = Face8_DeleteUser(item, string.IsNullOrEmpty(tuser.VisiterGuid) ? tuser.UserId.ToString() : tuser.VisiterGuid);
                                     OptionRecord("Face8用户删除----->" + JsonNewtonsoft.ToJSON(temp));
@@ -3059,17 +3059,17 @@ namespace Logical
                             {
                                 // Face3 terminals accept a comma-joined list of UserIds in one
                                 // delete call. Face8 terminals are called once per person.
-                                DataFace.Model.ResultInfo<DataFace.Model.DeletePicResult> NResult = DataFace.FaceHelper.DeletePerson(item.IPAddress, xiaoqu.XqPwd, string.Join(",", lstVisitGuest.Select(m => m.UserId).ToArray()));
+                                DataFace.Model.ResultInfo<DataFace.Model.DeletePicResult> NResult = DataFace.FaceHelper.DeletePerson(item.IPAddress, xiaoqu.XqPwd, string.Join(",", expiredUsers.Select(m => m.UserId).ToArray()));
                                 OptionRecord("Face3用户删除----->" + JsonNewtonsoft.ToJSON(NResult));
                             }
 
                         }
-                        UserMessageLogical.SyncUsersState(lstVisitGuest.First().XqId.ToString(), equipments.FirstOrDefault().DtMacID.ToString(), lstVisitGuest.FirstOrDefault().DtId.ToString(), "5", string.Join(",", lstVisitGuest.Select(m => m.UserId).ToArray()));
+                        UserMessageLogical.SyncUsersState(expiredUsers.First().XqId.ToString(), equipments.FirstOrDefault().DtMacID.ToString(), expiredUsers.FirstOrDefault().DtId.ToString(), "5", string.Join(",", expiredUsers.Select(m => m.UserId).ToArray()));
 
                     }
                     // Only visitor rows are deleted from UserMessage here. For residents, only
                     // their sync records are removed.
-                    foreach (var item1 in lstVisitGuest)
+                    foreach (var item1 in expiredUsers)
                     {
                         ///删除本地数据
                         if (!string.IsNullOrEmpty(item1.VisiterGuid))
