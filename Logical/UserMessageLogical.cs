@@ -461,7 +461,7 @@ namespace Logical
             
             var result = sqlconfig.GetInfo<UserMessage>(strSql, new { User.VisiterGuid });
             // True when any matching row exists. The selected id itself is not used.
-            return (result == null ? 0 : 1) == 1 ? true : false;
+            return result != null;
         }
 
         /// <summary>
