@@ -72,7 +72,7 @@ namespace Logical
             // the caller must pass a value in the encrypted form.
             string sql = "  Insert into CommunityMessage(XqId,XqName,XqPwd,isNew,isUFace,Isenables,Isqrcode,LogoUrl) VALUES(@xqId,@xqName,@cardPwd,@isNew,@isUFace,@Isenables,@Isqrcode,'')";
             SqlConfig sf = new SqlConfig();
-            bool result = sf.UpdateSql(sql, new
+            return sf.UpdateSql(sql, new
             {
                 xqId = info.xqId,
                 xqName = info.xqName,
@@ -82,8 +82,6 @@ namespace Logical
                 Isenables = info.Isenables,
                 Isqrcode = info.Isqrcode
             });
-
-            return result;
         }
         /// <summary>
         /// 数据初始化
